@@ -3211,34 +3211,34 @@ namespace NationalInstruments.VisionCommon
             {
                 switch (contour.roiType)
                 {
-                    case (uint)Contour.RoiTypes.Point:
+                    case (uint)ROIType.Point:
                         this.CreatePointROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.Line:
+                    case (uint)ROIType.Line:
                         this.CreateLineROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.Rectangle:
+                    case (uint)ROIType.Rectangle:
                         this.CreateRectangleROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.Oval:
+                    case (uint)ROIType.Ellipse:
                         this.CreateEllipseROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.Polygon:
+                    case (uint)ROIType.ClosedPolyline:
                         this.CreatePolylineROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.Freehand:
+                    case (uint)ROIType.ClosedFreehand:
                         this.CreateFreehandROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.Annulus:
+                    case (uint)ROIType.Annulus:
                         this.CreateAnnulusROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.ClosedPolyline:
+                    case (uint)ROIType.OpenPolyline:
                         this.CreatePolylineROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.ClosedFreehand:
+                    case (uint)ROIType.OpenFreehand:
                         this.CreateFreehandROI(contour);
                         break;
-                    case (uint)Contour.RoiTypes.RotatedRectangle:
+                    case (uint)ROIType.RotatedRectangle:
                         this.CreateRotatedRectangleROI(contour);
                         break;
                     default:
@@ -3269,7 +3269,7 @@ namespace NationalInstruments.VisionCommon
         /// </param>
         private void CreatePointROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.Point)
+            if (contour.roiType != (uint)ROIType.Point)
             {
                 return;
             }
@@ -3295,7 +3295,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void CreateLineROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.Line)
+            if (contour.roiType != (uint)ROIType.Line)
             {
                 return;
             }
@@ -3328,7 +3328,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void CreateRectangleROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.Rectangle)
+            if (contour.roiType != (uint)ROIType.Rectangle)
             {
                 return;
             }
@@ -3360,7 +3360,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void CreateEllipseROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.Oval)
+            if (contour.roiType != (uint)ROIType.Ellipse)
             {
                 return;
             }
@@ -3400,8 +3400,8 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void CreatePolylineROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.Polygon
-                && contour.roiType != (uint)Contour.RoiTypes.ClosedPolyline)
+            if (contour.roiType != (uint)ROIType.ClosedPolyline
+                && contour.roiType != (uint)ROIType.OpenPolyline)
             {
                 return;
             }
@@ -3425,9 +3425,9 @@ namespace NationalInstruments.VisionCommon
                         (double)contour.points[index + 1]));
             }
 
-            // The Polygon type is loaded as a closed shape. ClosedPolyline is left with the
-            // PolylineROI default.
-            if (contour.roiType == (uint)Contour.RoiTypes.Polygon)
+            // A closed polyline is loaded as a closed shape. An open polyline is left with the
+            // PolylineROI default, which is open.
+            if (contour.roiType == (uint)ROIType.ClosedPolyline)
             {
                 roi.ClosedShape = true;
             }
@@ -3443,8 +3443,8 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void CreateFreehandROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.Freehand
-                && contour.roiType != (uint)Contour.RoiTypes.ClosedFreehand)
+            if (contour.roiType != (uint)ROIType.ClosedFreehand
+                && contour.roiType != (uint)ROIType.OpenFreehand)
             {
                 return;
             }
@@ -3468,7 +3468,7 @@ namespace NationalInstruments.VisionCommon
                         (double)contour.points[index + 1]));
             }
 
-            if (contour.roiType == (uint)Contour.RoiTypes.Freehand)
+            if (contour.roiType == (uint)ROIType.ClosedFreehand)
             {
                 roi.ClosedShape = true;
             }
@@ -3483,7 +3483,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void CreateAnnulusROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.Annulus)
+            if (contour.roiType != (uint)ROIType.Annulus)
             {
                 return;
             }
@@ -3521,7 +3521,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void CreateRotatedRectangleROI(Contour contour)
         {
-            if (contour.roiType != (uint)Contour.RoiTypes.RotatedRectangle)
+            if (contour.roiType != (uint)ROIType.RotatedRectangle)
             {
                 return;
             }

@@ -712,15 +712,15 @@ namespace NationalInstruments.VisionCommon
                     FontWeight fontWeight = new FontWeight();
                     // Style is a bit mask. Bold, italic, strikeout and underline apply only to
                     // user-specified fonts, but the DrawBox bit below applies to every font code.
-                    fontWeight = ((textForOverlay.Style & (int)FontStyleId.Bold) != 0) ? FontWeights.Bold : FontWeights.Medium;
-                    fontStyle = ((textForOverlay.Style & (int)FontStyleId.Italic) != 0) ? FontStyles.Italic : FontStyles.Normal;
+                    fontWeight = ((textForOverlay.Style & (int)FontStyleE.Bold) != 0) ? FontWeights.Bold : FontWeights.Medium;
+                    fontStyle = ((textForOverlay.Style & (int)FontStyleE.Italic) != 0) ? FontStyles.Italic : FontStyles.Normal;
                     TextDecorationCollection textDecorations = new TextDecorationCollection();
-                    if ((textForOverlay.Style & (int)FontStyleId.Strikeout) != 0)
+                    if ((textForOverlay.Style & (int)FontStyleE.Strikeout) != 0)
                     {
                         textDecorations.Add(TextDecorations.Strikethrough);
                     }
 
-                    if ((textForOverlay.Style & (int)FontStyleId.Underlined) != 0)
+                    if ((textForOverlay.Style & (int)FontStyleE.Underline) != 0)
                     {
                         textDecorations.Add(TextDecorations.Underline);
                     }
@@ -807,7 +807,7 @@ namespace NationalInstruments.VisionCommon
                     drawingContext.PushTransform(new RotateTransform(360 - textForOverlay.Rotation, overlayPoint.X, overlayPoint.Y));
                 }
 
-                if ((textForOverlay.Style & (int)FontStyleId.DrawBox) != 0)
+                if ((textForOverlay.Style & (int)FontStyleE.DrawBox) != 0)
                 {
                     drawingContext.DrawRectangle(Brushes.Transparent, pen, new Rect(new Point(left, overlayPoint.Y), new Size(formattedText.Width, formattedText.Height)));
                 }

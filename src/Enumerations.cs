@@ -95,4 +95,40 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         Hatch = 2 
     }
+
+    /// <summary>
+    /// Specifies the file type ids that the vision engine's IDC_SaveImage takes.
+    /// </summary>
+    internal enum FileType
+    {
+        /// <summary>
+        /// Windows bitmap file.
+        /// </summary>
+        FileTypeBMP = 1,
+
+        /// <summary>
+        /// JPEG file.
+        /// </summary>
+        FileTypeJPEG,
+
+        /// <summary>
+        /// JPEG 2000 file.
+        /// </summary>
+        FileTypeJPEG2000,
+
+        /// <summary>
+        /// PNG file.
+        /// </summary>
+        FileTypePNG,
+
+        /// <summary>
+        /// PNG file that also holds the vision information of the image.
+        /// </summary>
+        FileTypePNGWithVisionInfo,
+
+        /// <summary>
+        /// TIFF file.
+        /// </summary>
+        FileTypeTIFF
+    }
 }

@@ -406,8 +406,8 @@ namespace NationalInstruments.VisionCommon
         {
             Legacy.Contour contour = new Legacy.Contour();
 
-            contour.contourType = (uint)Legacy.Contour.ContourType.BuiltIn;
-            contour.roiType = (uint)(this.ClosedShape ? Legacy.RoiType.Freehand : Legacy.RoiType.FreehandLine);
+            contour.contourType = 0;
+            contour.roiType = (uint)(this.ClosedShape ? Legacy.ROIType.ClosedFreehand : Legacy.ROIType.OpenFreehand);
 
             contour.points = new List<int>();
             foreach (Point pt in Points)
@@ -462,8 +462,8 @@ namespace NationalInstruments.VisionCommon
 
             // The bounding width and height go in otherParameters as floats, alongside the integer
             // coordinate list.
-            lastEventData.type = (int)Legacy.DrawEvent.ROIDrawn; 
-			lastEventData.tool = (int)(this.ClosedShape ? Legacy.Tool.Freehand : Legacy.Tool.FreehandLine);
+            lastEventData.type = (int)Legacy.LastEventType.DrawEvent; 
+			lastEventData.tool = (int)(this.ClosedShape ? Legacy.LastEventTool.ClosedFreenandROI : Legacy.LastEventTool.FreehandROI);
             lastEventData.coordinates = coordinates;
             lastEventData.otherParameters = new List<float> { ringWidth, ringHeight };
 

@@ -288,10 +288,10 @@ namespace NationalInstruments.VisionCommon
 
         private static string CreateRoiInfo(FreehandROI roi, Point mousePosition)
         {
-            // While drafting the text spans the first and last drawn points, and First or Last
+            // During creation the text spans the first and last drawn points, and First or Last
             // throws if Points is empty; in any other state only the floored cursor position is
             // shown, for example (12.7, 3.2) gives (12,3).
-            if (roi.CurrentState == FreehandROI.State.Draft)
+            if (roi.CurrentState == FreehandROI.State.Creation)
             {
                 Point start = roi.Points.First();
                 Point end = roi.Points.Last();

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using NationalInstruments.VisionCommon.Legacy;
+using static NationalInstruments.VisionCommon.Legacy;
 
 namespace NationalInstruments.VisionCommon
 {

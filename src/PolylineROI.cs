@@ -1,4 +1,4 @@
-using NationalInstruments.VisionCommon.Legacy;
+using static NationalInstruments.VisionCommon.Legacy;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -788,8 +788,8 @@ namespace NationalInstruments.VisionCommon
         public override Contour GetLegacyContour()
         {
             Contour contour = new Contour();
-            contour.contourType = (uint)Contour.ContourType.NI_ROI_LOOSE;
-            contour.roiType = ((ClosedShape) ? (uint)Contour.Type.NI_CONTOUR_POLYGON : (uint)Contour.Type.NI_CONTOUR_FREEHAND);
+            contour.contourType = 0;
+            contour.roiType = ((ClosedShape) ? (uint)ROIType.ClosedPolyline : (uint)ROIType.OpenPolyline);
             contour.points = new List<int>();
 
             foreach (var controlPoint in ControlPointGroup)

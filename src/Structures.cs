@@ -73,4 +73,70 @@ namespace NationalInstruments.VisionCommon
         /// <seealso cref="RGB"/>
         public byte Blue;
     }
+
+    /// <summary>
+    /// Colour of an overlay, as native code stores it: one byte each for blue, green, red and alpha.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct BgraColor
+    {
+        /// <summary>
+        /// Blue component.
+        /// </summary>
+        public byte B;
+
+        /// <summary>
+        /// Green component.
+        /// </summary>
+        public byte G;
+
+        /// <summary>
+        /// Red component.
+        /// </summary>
+        public byte R;
+
+        /// <summary>
+        /// Alpha component.
+        /// </summary>
+        public byte Alpha;
+    }
+
+    /// <summary>
+    /// Display mapping settings passed by value to native code when the image is written to the bitmap.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct DisplayMappingMarshallStruct
+    {
+        /// <summary>
+        /// Initializes the settings with the given method and no range or shift.
+        /// </summary>
+        /// <param name="method">The display mapping method.</param>
+        public DisplayMappingMarshallStruct(DisplayMappingConversionMethodChoice method)
+        {
+            displayMappingMethod = method;
+            min = 0;
+            max = 0;
+            shift = 0;
+        }
+
+        /// <summary>
+        /// The display mapping method.
+        /// </summary>
+        public DisplayMappingConversionMethodChoice displayMappingMethod;
+
+        /// <summary>
+        /// Value mapped to 0 by the given range methods.
+        /// </summary>
+        public int min;
+
+        /// <summary>
+        /// Value mapped to 255 by the given range methods.
+        /// </summary>
+        public int max;
+
+        /// <summary>
+        /// Number of bits shifted by the downshift method.
+        /// </summary>
+        public int shift;
+    }
 }

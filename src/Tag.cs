@@ -37,7 +37,9 @@ namespace NationalInstruments.VisionCommon
 		
 		Shadow = 0x10,
 		
-		Strikeout = 0x20
+		Strikeout = 0x20,
+		
+		DrawBox = 0x40
 	}
 }
 
