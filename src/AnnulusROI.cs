@@ -1016,8 +1016,8 @@ namespace NationalInstruments.VisionCommon
         {
             PathFigure x = new PathFigure();
             x.StartPoint = startPoint;
-            // The sweep is clockwise on screen, matching the direction in which angles grow in
-            // ROICalculations.RotatePoint.
+            // The sweep is clockwise on screen, against the direction in which angles grow in
+            // ROICalculations.RotatePoint, so the arc runs from the start angle down to the end.
             x.Segments.Add(new ArcSegment(endPoint, new Size(radius, radius), 0, isLargArc, SweepDirection.Clockwise, true));
 
             PathFigureCollection y = new PathFigureCollection();
