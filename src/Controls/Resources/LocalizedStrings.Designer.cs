@@ -159,7 +159,7 @@ namespace NationalInstruments.VisionCommon.Controls.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to BMP bitmap file.
+        ///   Looks up a localized string similar to bmp.
         /// </summary>
         public static string SaveImageBMPExtensionLabel {
             get {
@@ -186,7 +186,7 @@ namespace NationalInstruments.VisionCommon.Controls.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to JPEG2000 image.
+        ///   Looks up a localized string similar to jp2.
         /// </summary>
         public static string SaveImageJPEG2000ExtensionLabel {
             get {
@@ -204,7 +204,7 @@ namespace NationalInstruments.VisionCommon.Controls.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to JPEG image.
+        ///   Looks up a localized string similar to jpg.
         /// </summary>
         public static string SaveImageJPEGExtensionLabel {
             get {
@@ -231,7 +231,7 @@ namespace NationalInstruments.VisionCommon.Controls.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to PNG image.
+        ///   Looks up a localized string similar to png.
         /// </summary>
         public static string SaveImagePNGExtensionLabel {
             get {
@@ -249,7 +249,7 @@ namespace NationalInstruments.VisionCommon.Controls.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to PNG Image File with Vision Information.
+        ///   Looks up a localized string similar to png.
         /// </summary>
         public static string SaveImagePNGWithVisionInfoExtensionLabel {
             get {
@@ -267,7 +267,7 @@ namespace NationalInstruments.VisionCommon.Controls.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to TIFF image.
+        ///   Looks up a localized string similar to tif.
         /// </summary>
         public static string SaveImageTIFFExtensionLabel {
             get {
