@@ -282,7 +282,7 @@ namespace NationalInstruments.VisionCommon
                 "IsClickSelectToolActive",
                 typeof(bool),
                 typeof(DisplayControl),
-                new PropertyMetadata(false));
+                new PropertyMetadata(true));
 
         /// <summary>
         /// Identifies the ZoomInCursor dependency property.
@@ -2107,6 +2107,7 @@ namespace NationalInstruments.VisionCommon
                         break;
                     case ToolbarTool.ZoomRectangularSelection:
                         this._zoomSelectionStart = CursorPosition;
+                        this._zoomSelectionEnd = CursorPosition;
                         this.ZoomToFitModeActive = false;
                         this._mouseHandler.CaptureMouse();
                         break;
@@ -2749,10 +2750,9 @@ namespace NationalInstruments.VisionCommon
 
             if (factor > 0)
             {
-                // The overlays are marked as handled only if the zoom really changes. Setting an
-                // equal ZoomLevel raises no change callback, so the frame path must then redraw
-                // them itself.
-                if (this.ZoomLevel != factor)
+                // The overlays are marked as handled only if the zoom really changes to below 1,
+                // where ApplyZoom redraws them. Otherwise the frame path must redraw them itself.
+                if (this.ZoomLevel != factor && factor < 1)
                 {
                     this._isOverlayDrawnOnZoomChange = true;
                 }
@@ -2806,7 +2806,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void StartDrawingPointROI()
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }
@@ -2840,7 +2840,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void StartDrawingLineROI()
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }
@@ -2874,7 +2874,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void StartDrawingRectangleROI()
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }
@@ -2912,7 +2912,7 @@ namespace NationalInstruments.VisionCommon
         /// </param>
         private void StartDrawingPolylineROI(bool isClosed)
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }
@@ -2948,7 +2948,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void StartDrawingFreehandROI(bool isClosed)
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }
@@ -2982,7 +2982,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void StartDrawingEllipseROI()
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }
@@ -3018,7 +3018,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void StartDrawingRotatedRectangleROI()
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }
@@ -3052,7 +3052,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private void StartDrawingAnnulusROI()
         {
-            if (this._image == null)
+            if (this._image == null || this.ROIGroup.Count >= this.MaxContourCount)
             {
                 return;
             }

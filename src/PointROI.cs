@@ -123,7 +123,7 @@ namespace NationalInstruments.VisionCommon
         }
 
         /// <summary>
-        /// On mouse move when in normal mode the ROI will follow the mouse position
+        /// On mouse move while it is being created the ROI will follow the mouse position
         /// </summary>
         /// <param name="sender">Mouse event sender</param>
         /// <param name="e">Mouse event arguments</param>
@@ -132,9 +132,9 @@ namespace NationalInstruments.VisionCommon
             if (this.IsHoverSelectToolActive == true)
             { 
                 // Update the current selection
-                if (this.CurrentState == ROIElement.State.Normal)
+                if (this.CurrentState == ROIElement.State.Creation)
                 {
-                    // In hover mode, an unselected point follows the pointer, snapped to the grid
+                    // In hover mode, a point being drawn follows the pointer, snapped to the grid
                     // and kept inside the image.
                     Point point = ROICalculations.SnapToGrid(e.GetPosition(this), this.ROIGridSizeX, this.ROIGridSizeY);
                     // Coercing to XBound - 1 and YBound - 1 keeps the point on the last valid
@@ -240,7 +240,7 @@ namespace NationalInstruments.VisionCommon
         }
 
         /// <summary>
-        /// On mouse release a normal ROI becomes selected in the hover mode and the last draw event is reported.
+        /// On mouse release a ROI being created becomes selected in the hover mode and the last draw event is reported.
         /// </summary>
         /// <param name="sender">Mouse event sender</param>
         /// <param name="e">Mouse event arguments</param>
@@ -248,9 +248,9 @@ namespace NationalInstruments.VisionCommon
         {
             if (this.IsHoverSelectToolActive == true)
             {
-                // In hover mode, a point that is still Normal when the button is released becomes
-                // Selected, so a click fixes the selection.
-                if (this.CurrentState == ROIElement.State.Normal)
+                // In hover mode, a point still being drawn when the button is released becomes
+                // Selected, so the click that drew it fixes it.
+                if (this.CurrentState == ROIElement.State.Creation)
                 {
                     this.CurrentState = ROIElement.State.Selected;
                 }

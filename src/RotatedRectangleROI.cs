@@ -303,6 +303,10 @@ namespace NationalInstruments.VisionCommon
 			System.Windows.Point bottomRotate = new System.Windows.Point(middle.X, middle.Y + (middleDeltaY + (ROTATE_POINT_EXTRA_RADIUS / currentControl.ZoomLevel)));
 			System.Windows.Point leftRotate = new System.Windows.Point(middle.X - (middleDeltaX + (ROTATE_POINT_EXTRA_RADIUS / currentControl.ZoomLevel)), middle.Y);
 			System.Windows.Point rightRotate = new System.Windows.Point(middle.X + (middleDeltaX + (ROTATE_POINT_EXTRA_RADIUS / currentControl.ZoomLevel)), middle.Y);
+			topRotate = ROICalculations.RotatePoint(topRotate, middle, currentControl.RotationAngle);
+			bottomRotate = ROICalculations.RotatePoint(bottomRotate, middle, currentControl.RotationAngle);
+			leftRotate = ROICalculations.RotatePoint(leftRotate, middle, currentControl.RotationAngle);
+			rightRotate = ROICalculations.RotatePoint(rightRotate, middle, currentControl.RotationAngle);
 			currentControl.ControlPointGroup[TOP_ROTATE_INDEX].Position = topRotate;
 			currentControl.ControlPointGroup[BOTTOM_ROTATE_INDEX].Position = bottomRotate;
 			currentControl.ControlPointGroup[LEFT_ROTATE_INDEX].Position = leftRotate;
