@@ -208,10 +208,10 @@ namespace NationalInstruments.VisionCommon
 
             brush.Visual = c;
 
-            // The centre 0.5, 0.5 is relative to the brush bounds, so the rotation turns the
-            // horizontal line about the middle of the filled area. An angle of 45 gives the
-            // forward diagonal and -45 the backward diagonal.
-            brush.RelativeTransform = new RotateTransform(angle, 0.5, 0.5);
+            // The rotation works in absolute units after the tiles are laid out, so the lines keep
+            // their angle on a filled area of any aspect ratio. An angle of 45 gives the forward
+            // diagonal and -45 the backward diagonal.
+            brush.Transform = new RotateTransform(angle);
 
             return brush;
         }
