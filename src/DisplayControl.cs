@@ -2584,10 +2584,10 @@ namespace NationalInstruments.VisionCommon
                                     Visual = overlayVisual
                                 });
                         }
+
+                        // Each branch releases the read lock once.
+                        BitmapHelper.UnlockReadLockOnImage(dc.IDCGUIDImagePtr);
                     }
-                    
-                    // UnlockReadLockOnImage is called after both branches.
-                    BitmapHelper.UnlockReadLockOnImage(dc.IDCGUIDImagePtr);
                 }
             }
             dc.UpdateImageInformationText();
