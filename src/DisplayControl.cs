@@ -2564,17 +2564,17 @@ namespace NationalInstruments.VisionCommon
                             ref outputData,
                             ref numOfOverlays);
 
+                        if (dc._imageOverlay.Children.Count > 0)
+                        {
+                            dc._imageOverlay.Children.Clear();
+                        }
+
                         if (numOfOverlays > 0)
                         {
                             BitmapHelper helper = new BitmapHelper();
 
                             helper.NumOfOverlays = numOfOverlays;
                             helper.NgOverlay = outputData;
-
-                            if (dc._imageOverlay.Children.Count > 0)
-                            {
-                                dc._imageOverlay.Children.Clear();
-                            }
 
                             DrawingVisual overlayVisual = helper.DrawOverlays(dc.ZoomLevel);
 
