@@ -661,8 +661,13 @@ namespace NationalInstruments.VisionCommon
 								_lastPosition = newLocation;
 								System.Windows.Point tl = new System.Windows.Point(TopLeft.X + snappedDelta.X, TopLeft.Y + snappedDelta.Y);
 								System.Windows.Point br = new System.Windows.Point(BottomRight.X + snappedDelta.X, BottomRight.Y + snappedDelta.Y);
+								// Both corners are set first, then every point is refreshed once
+								// about the new middle, as Translate does.
+								_delayUpdate = true;
 								TopLeft = tl;
 								BottomRight = br;
+								UpdateAllControlPoints();
+								_delayUpdate = false;
 							}
 						}
 						else if (_activeElement is RotateControlPoint)
