@@ -374,10 +374,10 @@ namespace NationalInstruments.VisionCommon
 
             Brush transparentBrush = Brushes.Transparent;
 
-            // The full-ring test uses the raw thousandth units, so any difference that is a
-            // multiple of 360 thousandths counts. The full ring is drawn as two circles joined by
+            // The full-ring test converts the thousandths to degrees first, as DrawArc does, so
+            // only a sweep of whole turns counts. The full ring is drawn as two circles joined by
             // a seam line on the positive X axis.
-            if (Math.Abs(endAngle - startAngle) % 360 == 0)
+            if ((Math.Abs(endAngle - startAngle) / 1000) % 360 == 0)
             {
                 drawingContext.DrawEllipse(transparentBrush, _pen, center, innerRadius, innerRadius);
                 drawingContext.DrawEllipse(transparentBrush, _pen, center, outerRadius, outerRadius);
