@@ -263,9 +263,8 @@ namespace NationalInstruments.VisionCommon
                 case DrawMode.DrawFill:
                     PathGeometry pathGeometry = new PathGeometry();
                     PathFigure pathFigure = new PathFigure();
-                    // The start point has no half-pixel shift while the later vertices do, so the
-                    // fill is offset slightly at the first vertex.
-                    pathFigure.StartPoint = new Point(points[0], points[1]);
+                    // Every vertex, the start point included, takes the half-pixel shift.
+                    pathFigure.StartPoint = new Point(points[0] + CENTER_ALIGN_PIXEL_SHIFT, points[1] + CENTER_ALIGN_PIXEL_SHIFT);
                     for (int i = 2; i < numPointsC - 1; i += 2)
                     {
                         pathFigure.Segments.Add(new LineSegment(new Point(points[i] + CENTER_ALIGN_PIXEL_SHIFT, points[i + 1] + CENTER_ALIGN_PIXEL_SHIFT), true));
