@@ -158,7 +158,8 @@ namespace NationalInstruments.VisionCommon
                         // The change is measured from the mouse position at button down, not from
                         // the previous move event, and added to the position at button down.
                         // Snapping this total change keeps the point on the grid without drift
-                        // across many small moves.
+                        // across many small moves; the result stays inside the image, as during
+                        // creation.
                         Point mouseChange = new Point(Position.X - this._lastMousePosition.X, Position.Y - this._lastMousePosition.Y);
                         // Snapping the change, not the absolute mouse position, keeps the point's
                         // offset from the grid that it had when the drag began.
@@ -169,6 +170,7 @@ namespace NationalInstruments.VisionCommon
                         if (mouseChange.X != 0 || mouseChange.Y != 0)
                         {
                             Point updatedPosition = new Point(this._lastPosition.X + mouseChange.X, this._lastPosition.Y + mouseChange.Y);
+                            updatedPosition = ROICalculations.CoerceToImageBounds(updatedPosition, this.XBound - 1, this.YBound - 1);
                             if (this.Position != updatedPosition)
                             {
                                 this.Position = updatedPosition;
@@ -192,6 +194,7 @@ namespace NationalInstruments.VisionCommon
                     if (mouseChange.X != 0 || mouseChange.Y != 0)
                     {
                         Point updatedPosition = new Point(this._lastPosition.X + mouseChange.X, this._lastPosition.Y + mouseChange.Y);
+                        updatedPosition = ROICalculations.CoerceToImageBounds(updatedPosition, this.XBound - 1, this.YBound - 1);
                         if (this.Position != updatedPosition)
                         {
                             this.Position = updatedPosition;
