@@ -314,7 +314,7 @@ namespace NationalInstruments.VisionCommon
                             // _lastPosition advances only by the snapped offset. Any movement left
                             // over below one grid step carries into the next event instead of
                             // being lost.
-                            _lastPosition = ROICalculations.SnapToGrid(newLastPosition, ROIGridSizeX, ROIGridSizeY);
+                            _lastPosition = newLastPosition;
 
                             // Both ends move by the same offset, so the length and angle never
                             // change while panning.
@@ -396,7 +396,7 @@ namespace NationalInstruments.VisionCommon
                         // Moving ROI
                         var newLastPosition = new Point(_lastPosition.X + offset.X, _lastPosition.Y + offset.Y);
 
-                        _lastPosition = ROICalculations.SnapToGrid(newLastPosition, ROIGridSizeX, ROIGridSizeY);
+                        _lastPosition = newLastPosition;
 
                         StartPoint = new Point(StartPoint.X + offset.X, StartPoint.Y + offset.Y);
                         EndPoint = new Point(EndPoint.X + offset.X, EndPoint.Y + offset.Y);
