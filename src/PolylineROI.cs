@@ -421,7 +421,7 @@ namespace NationalInstruments.VisionCommon
                             // position, so the part below one grid step carries into the next
                             // move.
                             var updatedPosition = new Point(_lastPosition.X + shift.X, _lastPosition.Y + shift.Y);
-                            _lastPosition = ROICalculations.SnapToGrid(updatedPosition, ROIGridSizeX, ROIGridSizeY);
+                            _lastPosition = updatedPosition;
                             for (int index = 0; index < Points.Count; index++)
                             {
                                 Point newPoint = new Point(Points[index].X + shift.X, Points[index].Y + shift.Y);
