@@ -957,9 +957,10 @@ namespace NationalInstruments.VisionCommon
         {
             // Calculate the distance from the center
             double distance = ROICalculations.GetDistance(mousePosition, Center);
-            // The band is 15 screen pixels whatever the zoom. Example: at zoom 3 it spans 5 image
-            // units. It matches the hit-test pen width used in OnRender.
-            double hitTestThickness = 15.0 / ZoomLevel;
+            // The band is 7.5 screen pixels whatever the zoom. Example: at zoom 3 it spans 2.5
+            // image units. It is half the hit-test pen width used in OnRender, the part of the
+            // stroke on each side of an arc.
+            double hitTestThickness = 15.0 / 2.0 / ZoomLevel;
 
             // Check the inner arc
             if (distance <= InnerRadius + hitTestThickness)
