@@ -659,15 +659,9 @@ namespace NationalInstruments.VisionCommon
 								// sub-step movement builds up over several events instead of being
 								// lost.
 								_lastPosition = newLocation;
-								System.Windows.Point tl = new System.Windows.Point(TopLeft.X + snappedDelta.X, TopLeft.Y + snappedDelta.Y);
-								System.Windows.Point br = new System.Windows.Point(BottomRight.X + snappedDelta.X, BottomRight.Y + snappedDelta.Y);
-								// Both corners are set first, then every point is refreshed once
-								// about the new middle, as Translate does.
-								_delayUpdate = true;
-								TopLeft = tl;
-								BottomRight = br;
-								UpdateAllControlPoints();
-								_delayUpdate = false;
+								// Translate sets both corners before it refreshes every point
+								// once about the new middle.
+								Translate(snappedDelta.X, snappedDelta.Y);
 							}
 						}
 						else if (_activeElement is RotateControlPoint)
