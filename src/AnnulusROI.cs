@@ -1325,7 +1325,7 @@ namespace NationalInstruments.VisionCommon
             return new Legacy.Contour()
             {
                 contourType = 0,
-                roiType = 7,
+                roiType = (uint)Legacy.ROIType.Annulus,
                 points = new List<int> { ((int)Center.X), ((int)Center.Y), (int)(InnerRadius), (int)(OuterRadius), (int)(EndAngle * 1000), (int)(StartAngle * 1000) }
             };
         }
@@ -1341,8 +1341,8 @@ namespace NationalInstruments.VisionCommon
 
             return new Legacy.LastEventData()
             {
-                type = 2,
-                tool = 8,
+                type = (int)Legacy.LastEventType.DrawEvent,
+                tool = (int)Legacy.LastEventTool.AnnulusROI,
                 coordinates = Legacy.RectToList(GetBoundingRectangle()),
                 otherParameters = new List<float>() { x, y }
             };

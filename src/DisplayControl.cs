@@ -3183,8 +3183,8 @@ namespace NationalInstruments.VisionCommon
             // So LabVIEW clients can know if an S-function equivalent was cleared
             this.GetLastEventData = new LastEventData
             {
-                type = 2,
-                tool = 0,
+                type = (int)LastEventType.DrawEvent,
+                tool = (int)LastEventTool.None,
                 coordinates = new System.Collections.Generic.List<int>(),
                 otherParameters = new System.Collections.Generic.List<float>()
             };
@@ -3958,8 +3958,8 @@ namespace NationalInstruments.VisionCommon
             DisplayControl tReference = (DisplayControl)d;
             LastEventData e_newValue = (LastEventData)e.NewValue;
             LastEventData e_oldValue = (LastEventData)e.OldValue;
-            // Only ROI events of type 2 are compared and reported.
-            if (e_newValue.type == 2) // this is ROI.
+            // Only ROI draw events are compared and reported.
+            if (e_newValue.type == (int)LastEventType.DrawEvent) // this is ROI.
             {
                 Legacy.ROIDescriptor lastDescriptor = tReference._lastROIDescriptor;
                 Legacy.ROIDescriptor latestDescriptor = tReference.GetLegacyROIDescriptor();

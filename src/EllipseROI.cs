@@ -743,7 +743,7 @@ namespace NationalInstruments.VisionCommon
             return new Legacy.Contour()
             {
                 contourType = 0u,
-                roiType = 4u,
+                roiType = (uint)Legacy.ROIType.Ellipse,
                 points = Legacy.RectToList(bounding_rect),
             };
         }
@@ -761,8 +761,8 @@ namespace NationalInstruments.VisionCommon
             float rad_y = (float)RadiusY;
             return new Legacy.LastEventData()
             {
-                type = 2,
-                tool = 5,
+                type = (int)Legacy.LastEventType.DrawEvent,
+                tool = (int)Legacy.LastEventTool.EllipseROI,
                 coordinates = Legacy.RectToList(GetBoundingRectangle()),
                 otherParameters = new List<float> { rad_x, rad_y },
             };

@@ -540,7 +540,7 @@ namespace NationalInstruments.VisionCommon
 			return new Contour
 			{
 				contourType = 0U,
-				roiType = 2U,
+				roiType = (uint)ROIType.Line,
 				points = new System.Collections.Generic.List<int>() { (Int32)StartPoint.X, (Int32)StartPoint.Y, (Int32)EndPoint.X, (Int32)EndPoint.Y }
 			};
         }
@@ -558,8 +558,8 @@ namespace NationalInstruments.VisionCommon
 
             return new LastEventData()
             {
-                type = 2,
-                tool = 3,
+                type = (int)LastEventType.DrawEvent,
+                tool = (int)LastEventTool.LineROI,
 				coordinates = new System.Collections.Generic.List<int>() { (Int32)StartPoint.X, (Int32)StartPoint.Y, (Int32)EndPoint.X, (Int32)EndPoint.Y },
 				otherParameters = new System.Collections.Generic.List<float>() { width, height, angle, distance }
 			};

@@ -344,7 +344,7 @@ namespace NationalInstruments.VisionCommon
             return new Legacy.Contour()
             {
                 contourType = 0,
-                roiType = 1,
+                roiType = (uint)Legacy.ROIType.Point,
                 points = new System.Collections.Generic.List<int>() { (int)this.Position.X, (int)this.Position.Y }
             };
         }
@@ -357,8 +357,8 @@ namespace NationalInstruments.VisionCommon
         {
             return new Legacy.LastEventData()
             {
-                type = 2,
-                tool = 2,
+                type = (int)Legacy.LastEventType.DrawEvent,
+                tool = (int)Legacy.LastEventTool.PointROI,
                 coordinates = new System.Collections.Generic.List<int>() { (int)Position.X, (int)Position.Y },
                 otherParameters = new System.Collections.Generic.List<float>() { 1, 1 }
             };

@@ -844,8 +844,8 @@ namespace NationalInstruments.VisionCommon
 
             return new LastEventData()
             {
-                type = 2,
-                tool = ClosedShape ? 6 : 12,
+                type = (int)LastEventType.DrawEvent,
+                tool = (int)(ClosedShape ? LastEventTool.ClosedPolylineROI : LastEventTool.PolylineROI),
                 coordinates = positionInfo,
                 otherParameters = new List<float> { width, height }
             };

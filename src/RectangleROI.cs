@@ -741,7 +741,7 @@ namespace NationalInstruments.VisionCommon
             var retVal = new Legacy.Contour()
             {
                 contourType = 0,
-                roiType = 3,
+                roiType = (uint)Legacy.ROIType.Rectangle,
                 points = Legacy.RectToList(this.GetBoundingRectangle())
             };
             return retVal;
@@ -757,8 +757,8 @@ namespace NationalInstruments.VisionCommon
             var params_out = new List<float>() { width, height };
             var retVal = new Legacy.LastEventData()
             {
-                type = 2,
-                tool = 4,
+                type = (int)Legacy.LastEventType.DrawEvent,
+                tool = (int)Legacy.LastEventTool.RectangleROI,
                 coordinates = Legacy.RectToList(this.GetBoundingRectangle()),
                 otherParameters = params_out,
             };

@@ -1359,7 +1359,7 @@ namespace NationalInstruments.VisionCommon
 			//Returns contour configured for rotated rectangles
 			Legacy.Contour legacyROI = new Legacy.Contour();
 			legacyROI.contourType = 0;
-			legacyROI.roiType = 12;
+			legacyROI.roiType = (uint)Legacy.ROIType.RotatedRectangle;
 			// The angle is sent as an integer in thousandths of a degree, matching the
 			// three-decimal rounding in CoerceRotationAngle; 12.345 becomes 12345. Corners are the
 			// unrotated ones, truncated to int.
@@ -1374,7 +1374,7 @@ namespace NationalInstruments.VisionCommon
 			// not from the rectangle's own sides.
 			float width = (float)bounds.Width;
 			float height = (float)bounds.Height;
-			return new Legacy.LastEventData() { type = 2, tool = 9, coordinates = Legacy.RectToList(bounds), otherParameters = new List<float> { width, height } };
+			return new Legacy.LastEventData() { type = (int)Legacy.LastEventType.DrawEvent, tool = (int)Legacy.LastEventTool.RotatedRectangleROI, coordinates = Legacy.RectToList(bounds), otherParameters = new List<float> { width, height } };
 		}
 		#endregion
 	}
