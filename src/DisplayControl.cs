@@ -3713,15 +3713,15 @@ namespace NationalInstruments.VisionCommon
             int imageType = BitmapHelper.IDC_GetImageType(guidImagePtr);
 
             // e.g. IMAQ_IMAGE_DOUBLE
-            if (imageType < 0 || imageType > 7)
+            if (imageType < 0 || imageType > (int)ImageType.IMAGE_U16)
             {
                 return;
             }
 
             // These image types cannot be saved from the display.
-            if (imageType == 5
-                || imageType == 3
-                || imageType == 2)
+            if (imageType == (int)ImageType.IMAGE_HSL32
+                || imageType == (int)ImageType.IMAGE_COMPLEX
+                || imageType == (int)ImageType.IMAGE_SGL)
             {
                 MessageBox.Show(
                     LocalizedStrings.SaveImageUnsupportedOperationLabel,
