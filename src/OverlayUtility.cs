@@ -201,7 +201,7 @@ namespace NationalInstruments.VisionCommon
             int errorIndex = -1;
             for (int index = 0; index < numPoints; index += 1)
             {
-                if ((points[index] == (long)int.MaxValue) || (points[index] == (long)int.MinValue) || (double.IsNaN(points[index])))
+                if ((points[index] == int.MaxValue) || (points[index] == int.MinValue) || (double.IsNaN(points[index])))
                 {
                     errorIndex = index;
                     break;
@@ -210,10 +210,10 @@ namespace NationalInstruments.VisionCommon
 
             if (errorIndex != -1)
             {
-                // For types 4 and 5, a bad value at index 4 or later truncates the buffer to the
-                // last whole x,y pair. For example, an error at index 7 leaves 6 values, or 3
-                // points. Any other bad value rejects the whole shape.
-                if ((shapeType == 5 || shapeType == 4) && (errorIndex >= 4))
+                // For polygons and polylines, a bad value at index 4 or later truncates the buffer
+                // to the last whole x,y pair. For example, an error at index 7 leaves 6 values, or
+                // 3 points. Any other bad value rejects the whole shape.
+                if ((shapeType == (int)OverlayType.ShapePolyLine || shapeType == (int)OverlayType.ShapePolygon) && (errorIndex >= 4))
                 {
                     newNumPoints = errorIndex - (errorIndex % 2);
                 }
