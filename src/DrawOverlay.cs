@@ -450,9 +450,8 @@ namespace NationalInstruments.VisionCommon
                 return;
             }
 
-            // The literal 0.5 is the same half-pixel shift used elsewhere.
-            Point startPoint = new Point(points[0] + 0.5, points[1] + 0.5);
-            Point endPoint = new Point(points[2] + 0.5, points[3] + 0.5);
+            Point startPoint = new Point(points[0] + CENTER_ALIGN_PIXEL_SHIFT, points[1] + CENTER_ALIGN_PIXEL_SHIFT);
+            Point endPoint = new Point(points[2] + CENTER_ALIGN_PIXEL_SHIFT, points[3] + CENTER_ALIGN_PIXEL_SHIFT);
             Rect rect = new Rect(startPoint, endPoint);
 
             if (zoomLevel > 0.0 && zoomLevel < 1)
@@ -653,7 +652,7 @@ namespace NationalInstruments.VisionCommon
                 int fontCode = textForOverlay.FontCode;
                 BgraColor overlayForeColor = (BgraColor)Marshal.PtrToStructure(textForOverlay.ForeColor, typeof(BgraColor));
                 BgraColor overlayBackColor = (BgraColor)Marshal.PtrToStructure(textForOverlay.BackColor, typeof(BgraColor));
-                Point overlayPoint = new Point(textForOverlay.OriginX + 0.5, textForOverlay.OriginY + 0.5);
+                Point overlayPoint = new Point(textForOverlay.OriginX + CENTER_ALIGN_PIXEL_SHIFT, textForOverlay.OriginY + CENTER_ALIGN_PIXEL_SHIFT);
                 Color textColor = Color.FromArgb(overlayForeColor.Alpha, overlayForeColor.R, overlayForeColor.G, overlayForeColor.B);
                 Color boundingRectColor = Color.FromArgb(overlayBackColor.Alpha, overlayBackColor.R, overlayBackColor.G, overlayBackColor.B);
 
