@@ -385,8 +385,8 @@ namespace NationalInstruments.VisionCommon
             else
             {
                 PathGeometry pathGeometry = new PathGeometry();
-                PathFigure pathFigure = new PathFigure();
-                PathFigure pathFigure1 = new PathFigure();
+                PathFigure innerFigure = new PathFigure();
+                PathFigure outerFigure = new PathFigure();
                 Point start = new Point();
                 Point end = new Point();
                 SweepDirection sweepDirection = SweepDirection.Counterclockwise;
@@ -395,30 +395,30 @@ namespace NationalInstruments.VisionCommon
                 // GetArcData fills start, end and large through its ref parameters, and the second
                 // call overwrites them, so the inner end points are saved first.
                 OverlayUtility.GetArcData(center, innerRadius, innerRadius, startAngle, endAngle, ref start, ref end, ref large);
-                Point annulusStart = start;
-                Point annulusStart1 = end;
+                Point innerStart = start;
+                Point innerEnd = end;
 
-                pathFigure.StartPoint = start;
-                ArcSegment arcSegment = new ArcSegment(end, new Size(innerRadius, innerRadius), 0, large, sweepDirection, true);
-                pathFigure.Segments.Add(arcSegment);
-                if (pathFigure.CanFreeze)
+                innerFigure.StartPoint = start;
+                ArcSegment innerArc = new ArcSegment(end, new Size(innerRadius, innerRadius), 0, large, sweepDirection, true);
+                innerFigure.Segments.Add(innerArc);
+                if (innerFigure.CanFreeze)
                 {
-                    pathFigure.Freeze();
+                    innerFigure.Freeze();
                 }
 
                 OverlayUtility.GetArcData(center, outerRadius, outerRadius, startAngle, endAngle, ref start, ref end, ref large);
-                Point annulusEnd = start;
-                Point annulusEnd1 = end;
-                pathFigure1.StartPoint = start;
-                ArcSegment arcSegment1 = new ArcSegment(end, new Size(outerRadius, outerRadius), 0, large, sweepDirection, true);
-                pathFigure1.Segments.Add(arcSegment1);
-                if (pathFigure1.CanFreeze)
+                Point outerStart = start;
+                Point outerEnd = end;
+                outerFigure.StartPoint = start;
+                ArcSegment outerArc = new ArcSegment(end, new Size(outerRadius, outerRadius), 0, large, sweepDirection, true);
+                outerFigure.Segments.Add(outerArc);
+                if (outerFigure.CanFreeze)
                 {
-                    pathFigure1.Freeze();
+                    outerFigure.Freeze();
                 }
 
-                pathGeometry.Figures.Add(pathFigure);
-                pathGeometry.Figures.Add(pathFigure1);
+                pathGeometry.Figures.Add(innerFigure);
+                pathGeometry.Figures.Add(outerFigure);
 
                 if (pathGeometry.CanFreeze)
                 {
@@ -428,8 +428,8 @@ namespace NationalInstruments.VisionCommon
                 drawingContext.DrawGeometry(transparentBrush, _pen, pathGeometry);
                 // Radial lines join the matching inner and outer arc ends to close the sector
                 // outline.
-                drawingContext.DrawLine(_pen, annulusStart, annulusEnd);
-                drawingContext.DrawLine(_pen, annulusStart1, annulusEnd1);
+                drawingContext.DrawLine(_pen, innerStart, outerStart);
+                drawingContext.DrawLine(_pen, innerEnd, outerEnd);
             }
         }
 
