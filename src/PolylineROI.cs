@@ -353,7 +353,7 @@ namespace NationalInstruments.VisionCommon
                                 if (offset == 0)
                                 {
                                     angle = ROICalculations.CalculateAngleBetweenDisplayPoints(
-                                        ControlPointGroup[1].Position, ControlPointGroup[0].Position);
+                                        ControlPointGroup[SECOND_POINT_INDEX].Position, ControlPointGroup[START_POINT_INDEX].Position);
                                 }
                                 else
                                 {
@@ -382,7 +382,7 @@ namespace NationalInstruments.VisionCommon
                                 if (offset == 0)
                                 {
                                     angle = ROICalculations.CalculateAngleBetweenDisplayPoints(
-                                        ControlPointGroup[1].Position, ControlPointGroup[0].Position);
+                                        ControlPointGroup[SECOND_POINT_INDEX].Position, ControlPointGroup[START_POINT_INDEX].Position);
                                 }
                                 else
                                 {
@@ -460,7 +460,7 @@ namespace NationalInstruments.VisionCommon
                             if (offset == 0)
                             {
                                 angle = ROICalculations.CalculateAngleBetweenDisplayPoints(
-                                    ControlPointGroup[1].Position, ControlPointGroup[0].Position);
+                                    ControlPointGroup[SECOND_POINT_INDEX].Position, ControlPointGroup[START_POINT_INDEX].Position);
                             }
                             else
                             {
@@ -488,7 +488,7 @@ namespace NationalInstruments.VisionCommon
                             if (offset == 0)
                             {
                                 angle = ROICalculations.CalculateAngleBetweenDisplayPoints(
-                                    ControlPointGroup[1].Position, ControlPointGroup[0].Position);
+                                    ControlPointGroup[SECOND_POINT_INDEX].Position, ControlPointGroup[START_POINT_INDEX].Position);
                             }
                             else
                             {
@@ -750,7 +750,7 @@ namespace NationalInstruments.VisionCommon
             if (ClosedShape && CurrentState != State.Creation)
             {
                 Point startPoint = new Point(ControlPointGroup.Last().Position.X + .5, ControlPointGroup.Last().Position.Y + .5);
-                Point endPoint = new Point(ControlPointGroup[0].Position.X + .5, ControlPointGroup[0].Position.Y + .5);
+                Point endPoint = new Point(ControlPointGroup[START_POINT_INDEX].Position.X + .5, ControlPointGroup[START_POINT_INDEX].Position.Y + .5);
                 dc.DrawLine(drawPen, startPoint, endPoint);
                 dc.DrawLine(hitTestPen, startPoint, endPoint);
             }

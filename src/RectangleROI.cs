@@ -91,20 +91,20 @@ namespace NationalInstruments.VisionCommon
 
             // Point is a struct, so each control point position is copied, edited and then
             // assigned back; editing Position in place would not reach the control point.
-            Point topRightPoint = rectangleRoi.ControlPointGroup[1].Position;
+            Point topRightPoint = rectangleRoi.ControlPointGroup[TOP_RIGHT_INDEX].Position;
             topRightPoint.Y = newTopLeft.Y;
 
-            Point bottomLeftPoint = rectangleRoi.ControlPointGroup[2].Position;
+            Point bottomLeftPoint = rectangleRoi.ControlPointGroup[BOTTOM_LEFT_INDEX].Position;
             bottomLeftPoint.X = newTopLeft.X;
 
-            Point centerPoint = rectangleRoi.ControlPointGroup[4].Position;
+            Point centerPoint = rectangleRoi.ControlPointGroup[CENTER_INDEX].Position;
             centerPoint.X = (newTopLeft.X + topRightPoint.X)/2;
             centerPoint.Y = (newTopLeft.Y + bottomLeftPoint.Y)/2;
 
-            rectangleRoi.ControlPointGroup[0].Position = newTopLeft;
-            rectangleRoi.ControlPointGroup[1].Position = topRightPoint;
-            rectangleRoi.ControlPointGroup[2].Position = bottomLeftPoint;
-            rectangleRoi.ControlPointGroup[4].Position = centerPoint;
+            rectangleRoi.ControlPointGroup[TOP_LEFT_INDEX].Position = newTopLeft;
+            rectangleRoi.ControlPointGroup[TOP_RIGHT_INDEX].Position = topRightPoint;
+            rectangleRoi.ControlPointGroup[BOTTOM_LEFT_INDEX].Position = bottomLeftPoint;
+            rectangleRoi.ControlPointGroup[CENTER_INDEX].Position = centerPoint;
         }
 
         /// <summary>
@@ -117,20 +117,20 @@ namespace NationalInstruments.VisionCommon
             var rectangleRoi = (RectangleROI) d;
             var newBottomRight = (Point) e.NewValue;
 
-            Point topRightPoint = rectangleRoi.ControlPointGroup[1].Position;
+            Point topRightPoint = rectangleRoi.ControlPointGroup[TOP_RIGHT_INDEX].Position;
             topRightPoint.X = newBottomRight.X;
 
-            Point bottomLeftPoint = rectangleRoi.ControlPointGroup[2].Position;
+            Point bottomLeftPoint = rectangleRoi.ControlPointGroup[BOTTOM_LEFT_INDEX].Position;
             bottomLeftPoint.Y = newBottomRight.Y;
 
-            Point centerPoint = rectangleRoi.ControlPointGroup[4].Position;
+            Point centerPoint = rectangleRoi.ControlPointGroup[CENTER_INDEX].Position;
             centerPoint.X = (newBottomRight.X + bottomLeftPoint.X)/2;
             centerPoint.Y = (topRightPoint.Y + newBottomRight.Y)/2;
 
-            rectangleRoi.ControlPointGroup[1].Position = topRightPoint;
-            rectangleRoi.ControlPointGroup[2].Position = bottomLeftPoint;
-            rectangleRoi.ControlPointGroup[3].Position = newBottomRight;
-            rectangleRoi.ControlPointGroup[4].Position = centerPoint;
+            rectangleRoi.ControlPointGroup[TOP_RIGHT_INDEX].Position = topRightPoint;
+            rectangleRoi.ControlPointGroup[BOTTOM_LEFT_INDEX].Position = bottomLeftPoint;
+            rectangleRoi.ControlPointGroup[BOTTOM_RIGHT_INDEX].Position = newBottomRight;
+            rectangleRoi.ControlPointGroup[CENTER_INDEX].Position = centerPoint;
         }
 
         private void OnRectangleROIMouseEnter(object sender, MouseEventArgs e)
@@ -197,11 +197,11 @@ namespace NationalInstruments.VisionCommon
                 {
                     if (IsMouseCaptured)
                     {
-                        if ((_activeElement == ControlPointGroup[0]) || (_activeElement == ControlPointGroup[3]))
+                        if ((_activeElement == ControlPointGroup[TOP_LEFT_INDEX]) || (_activeElement == ControlPointGroup[BOTTOM_RIGHT_INDEX]))
                             Cursor = Cursors.SizeNWSE;
-                        else if ((_activeElement == ControlPointGroup[1]) || (_activeElement == ControlPointGroup[2]))
+                        else if ((_activeElement == ControlPointGroup[TOP_RIGHT_INDEX]) || (_activeElement == ControlPointGroup[BOTTOM_LEFT_INDEX]))
                             Cursor = Cursors.SizeNESW;
-                        else if (_activeElement == ControlPointGroup[4])
+                        else if (_activeElement == ControlPointGroup[CENTER_INDEX])
                             Cursor = Cursors.SizeAll;
                         else if ((_activeSide == Side.Top) || (_activeSide == Side.Bottom))
                             Cursor = Cursors.SizeNS;
@@ -210,11 +210,11 @@ namespace NationalInstruments.VisionCommon
                     }
                     else
                     {
-                        if (ControlPointGroup[0].IsMouseOver || ControlPointGroup[3].IsMouseOver)
+                        if (ControlPointGroup[TOP_LEFT_INDEX].IsMouseOver || ControlPointGroup[BOTTOM_RIGHT_INDEX].IsMouseOver)
                             Cursor = Cursors.SizeNWSE;
-                        else if (ControlPointGroup[1].IsMouseOver || ControlPointGroup[2].IsMouseOver)
+                        else if (ControlPointGroup[TOP_RIGHT_INDEX].IsMouseOver || ControlPointGroup[BOTTOM_LEFT_INDEX].IsMouseOver)
                             Cursor = Cursors.SizeNESW;
-                        else if (ControlPointGroup[4].IsMouseOver)
+                        else if (ControlPointGroup[CENTER_INDEX].IsMouseOver)
                             Cursor = Cursors.SizeAll;
                         else
                         {
@@ -240,26 +240,26 @@ namespace NationalInstruments.VisionCommon
                         // Corner drags move one corner by the snapped delta. _lastPosition is then
                         // set to that corner's new position, so later deltas are measured from the
                         // corner rather than from where the press happened.
-                        if (_activeElement == ControlPointGroup[0])
+                        if (_activeElement == ControlPointGroup[TOP_LEFT_INDEX])
                         {
-                            Point newTopLeft = new Point(ControlPointGroup[0].Position.X + _delta.X,
-                                ControlPointGroup[0].Position.Y + _delta.Y);
+                            Point newTopLeft = new Point(ControlPointGroup[TOP_LEFT_INDEX].Position.X + _delta.X,
+                                ControlPointGroup[TOP_LEFT_INDEX].Position.Y + _delta.Y);
                             // A corner may not reach the X of its horizontal neighbour or the Y of
                             // its vertical neighbour; either case would give a zero-size side.
                             // Crossing past them is allowed, and the mouse-up handler reorders the
                             // corners afterwards.
-                            if ((newTopLeft.X == ControlPointGroup[1].Position.X) ||
-                                (newTopLeft.Y == ControlPointGroup[2].Position.Y))
+                            if ((newTopLeft.X == ControlPointGroup[TOP_RIGHT_INDEX].Position.X) ||
+                                (newTopLeft.Y == ControlPointGroup[BOTTOM_LEFT_INDEX].Position.Y))
                                 return;
                             _lastPosition = newTopLeft;
                             TopLeft = newTopLeft;
                         }
-                        else if (_activeElement == ControlPointGroup[1])
+                        else if (_activeElement == ControlPointGroup[TOP_RIGHT_INDEX])
                         {
-                            Point newTopRight = new Point(ControlPointGroup[1].Position.X + _delta.X,
-                                ControlPointGroup[1].Position.Y + _delta.Y);
-                            if ((newTopRight.X == ControlPointGroup[0].Position.X) ||
-                                (newTopRight.Y == ControlPointGroup[3].Position.Y))
+                            Point newTopRight = new Point(ControlPointGroup[TOP_RIGHT_INDEX].Position.X + _delta.X,
+                                ControlPointGroup[TOP_RIGHT_INDEX].Position.Y + _delta.Y);
+                            if ((newTopRight.X == ControlPointGroup[TOP_LEFT_INDEX].Position.X) ||
+                                (newTopRight.Y == ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.Y))
                                 return;
                             _lastPosition = newTopRight;
 
@@ -272,12 +272,12 @@ namespace NationalInstruments.VisionCommon
                             TopLeft = newTopLeft;
                             BottomRight = newBottomRight;
                         }
-                        else if (_activeElement == ControlPointGroup[2])
+                        else if (_activeElement == ControlPointGroup[BOTTOM_LEFT_INDEX])
                         {
-                            Point newBottomLeft = new Point(ControlPointGroup[2].Position.X + _delta.X,
-                                ControlPointGroup[2].Position.Y + _delta.Y);
-                            if ((newBottomLeft.X == ControlPointGroup[3].Position.X) ||
-                                (newBottomLeft.Y == ControlPointGroup[0].Position.Y))
+                            Point newBottomLeft = new Point(ControlPointGroup[BOTTOM_LEFT_INDEX].Position.X + _delta.X,
+                                ControlPointGroup[BOTTOM_LEFT_INDEX].Position.Y + _delta.Y);
+                            if ((newBottomLeft.X == ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.X) ||
+                                (newBottomLeft.Y == ControlPointGroup[TOP_LEFT_INDEX].Position.Y))
                                 return;
                             _lastPosition = newBottomLeft;
 
@@ -289,23 +289,23 @@ namespace NationalInstruments.VisionCommon
                             TopLeft = newTopLeft;
                             BottomRight = newBottomRight;
                         }
-                        else if (_activeElement == ControlPointGroup[3])
+                        else if (_activeElement == ControlPointGroup[BOTTOM_RIGHT_INDEX])
                         {
-                            Point newBottomRight = new Point(ControlPointGroup[3].Position.X + _delta.X,
-                                ControlPointGroup[3].Position.Y + _delta.Y);
-                            if ((newBottomRight.X == ControlPointGroup[2].Position.X) ||
-                                (newBottomRight.Y == ControlPointGroup[1].Position.Y))
+                            Point newBottomRight = new Point(ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.X + _delta.X,
+                                ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.Y + _delta.Y);
+                            if ((newBottomRight.X == ControlPointGroup[BOTTOM_LEFT_INDEX].Position.X) ||
+                                (newBottomRight.Y == ControlPointGroup[TOP_RIGHT_INDEX].Position.Y))
                                 return;
                             _lastPosition = newBottomRight;
                             BottomRight = newBottomRight;
                         }
-                        else if (_activeElement == ControlPointGroup[4])
+                        else if (_activeElement == ControlPointGroup[CENTER_INDEX])
                         {
                             // The move point shifts both corners by the same delta, so the size
                             // stays the same. No clamping to the image bounds is done here.
-                            Point newCenter = new Point(ControlPointGroup[4].Position.X + _delta.X,
-                                ControlPointGroup[4].Position.Y + _delta.Y);
-                            if (newCenter == ControlPointGroup[4].Position)
+                            Point newCenter = new Point(ControlPointGroup[CENTER_INDEX].Position.X + _delta.X,
+                                ControlPointGroup[CENTER_INDEX].Position.Y + _delta.Y);
+                            if (newCenter == ControlPointGroup[CENTER_INDEX].Position)
                                 return;
                             _lastPosition = newCenter;
 
@@ -380,11 +380,11 @@ namespace NationalInstruments.VisionCommon
                 // well.
                 if (IsMouseCaptured)
                 {
-                    if ((_activeElement == ControlPointGroup[0]) || (_activeElement == ControlPointGroup[3]))
+                    if ((_activeElement == ControlPointGroup[TOP_LEFT_INDEX]) || (_activeElement == ControlPointGroup[BOTTOM_RIGHT_INDEX]))
                         Cursor = Cursors.SizeNWSE;
-                    else if ((_activeElement == ControlPointGroup[1]) || (_activeElement == ControlPointGroup[2]))
+                    else if ((_activeElement == ControlPointGroup[TOP_RIGHT_INDEX]) || (_activeElement == ControlPointGroup[BOTTOM_LEFT_INDEX]))
                         Cursor = Cursors.SizeNESW;
-                    else if (_activeElement == ControlPointGroup[4])
+                    else if (_activeElement == ControlPointGroup[CENTER_INDEX])
                         Cursor = Cursors.SizeAll;
                     else if ((_activeSide == Side.Top) || (_activeSide == Side.Bottom))
                         Cursor = Cursors.SizeNS;
@@ -393,11 +393,11 @@ namespace NationalInstruments.VisionCommon
                 }
                 else
                 {
-                    if (ControlPointGroup[0].IsMouseOver || ControlPointGroup[3].IsMouseOver)
+                    if (ControlPointGroup[TOP_LEFT_INDEX].IsMouseOver || ControlPointGroup[BOTTOM_RIGHT_INDEX].IsMouseOver)
                         Cursor = Cursors.SizeNWSE;
-                    else if (ControlPointGroup[1].IsMouseOver || ControlPointGroup[2].IsMouseOver)
+                    else if (ControlPointGroup[TOP_RIGHT_INDEX].IsMouseOver || ControlPointGroup[BOTTOM_LEFT_INDEX].IsMouseOver)
                         Cursor = Cursors.SizeNESW;
-                    else if (ControlPointGroup[4].IsMouseOver)
+                    else if (ControlPointGroup[CENTER_INDEX].IsMouseOver)
                         Cursor = Cursors.SizeAll;
                     else
                     {
@@ -417,22 +417,22 @@ namespace NationalInstruments.VisionCommon
 
                     if ((_delta.X == 0) && (_delta.Y == 0))
                         return;
-                    if (_activeElement == ControlPointGroup[0])
+                    if (_activeElement == ControlPointGroup[TOP_LEFT_INDEX])
                     {
-                        Point newTopLeft = new Point(ControlPointGroup[0].Position.X + _delta.X,
-                            ControlPointGroup[0].Position.Y + _delta.Y);
-                        if ((newTopLeft.X == ControlPointGroup[1].Position.X) ||
-                            (newTopLeft.Y == ControlPointGroup[2].Position.Y))
+                        Point newTopLeft = new Point(ControlPointGroup[TOP_LEFT_INDEX].Position.X + _delta.X,
+                            ControlPointGroup[TOP_LEFT_INDEX].Position.Y + _delta.Y);
+                        if ((newTopLeft.X == ControlPointGroup[TOP_RIGHT_INDEX].Position.X) ||
+                            (newTopLeft.Y == ControlPointGroup[BOTTOM_LEFT_INDEX].Position.Y))
                             return;
                         _lastPosition = newTopLeft;
                         TopLeft = newTopLeft;
                     }
-                    else if (_activeElement == ControlPointGroup[1])
+                    else if (_activeElement == ControlPointGroup[TOP_RIGHT_INDEX])
                     {
-                        Point newTopRight = new Point(ControlPointGroup[1].Position.X + _delta.X,
-                            ControlPointGroup[1].Position.Y + _delta.Y);
-                        if ((newTopRight.X == ControlPointGroup[0].Position.X) ||
-                            (newTopRight.Y == ControlPointGroup[3].Position.Y))
+                        Point newTopRight = new Point(ControlPointGroup[TOP_RIGHT_INDEX].Position.X + _delta.X,
+                            ControlPointGroup[TOP_RIGHT_INDEX].Position.Y + _delta.Y);
+                        if ((newTopRight.X == ControlPointGroup[TOP_LEFT_INDEX].Position.X) ||
+                            (newTopRight.Y == ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.Y))
                             return;
                         _lastPosition = newTopRight;
 
@@ -442,12 +442,12 @@ namespace NationalInstruments.VisionCommon
                         TopLeft = newTopLeft;
                         BottomRight = newBottomRight;
                     }
-                    else if (_activeElement == ControlPointGroup[2])
+                    else if (_activeElement == ControlPointGroup[BOTTOM_LEFT_INDEX])
                     {
-                        Point newBottomLeft = new Point(ControlPointGroup[2].Position.X + _delta.X,
-                            ControlPointGroup[2].Position.Y + _delta.Y);
-                        if ((newBottomLeft.X == ControlPointGroup[3].Position.X) ||
-                            (newBottomLeft.Y == ControlPointGroup[0].Position.Y))
+                        Point newBottomLeft = new Point(ControlPointGroup[BOTTOM_LEFT_INDEX].Position.X + _delta.X,
+                            ControlPointGroup[BOTTOM_LEFT_INDEX].Position.Y + _delta.Y);
+                        if ((newBottomLeft.X == ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.X) ||
+                            (newBottomLeft.Y == ControlPointGroup[TOP_LEFT_INDEX].Position.Y))
                             return;
                         _lastPosition = newBottomLeft;
 
@@ -457,21 +457,21 @@ namespace NationalInstruments.VisionCommon
                         TopLeft = newTopLeft;
                         BottomRight = newBottomRight;
                     }
-                    else if (_activeElement == ControlPointGroup[3])
+                    else if (_activeElement == ControlPointGroup[BOTTOM_RIGHT_INDEX])
                     {
-                        Point newBottomRight = new Point(ControlPointGroup[3].Position.X + _delta.X,
-                            ControlPointGroup[3].Position.Y + _delta.Y);
-                        if ((newBottomRight.X == ControlPointGroup[2].Position.X) ||
-                            (newBottomRight.Y == ControlPointGroup[1].Position.Y))
+                        Point newBottomRight = new Point(ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.X + _delta.X,
+                            ControlPointGroup[BOTTOM_RIGHT_INDEX].Position.Y + _delta.Y);
+                        if ((newBottomRight.X == ControlPointGroup[BOTTOM_LEFT_INDEX].Position.X) ||
+                            (newBottomRight.Y == ControlPointGroup[TOP_RIGHT_INDEX].Position.Y))
                             return;
                         _lastPosition = newBottomRight;
                         BottomRight = newBottomRight;
                     }
-                    else if (_activeElement == ControlPointGroup[4])
+                    else if (_activeElement == ControlPointGroup[CENTER_INDEX])
                     {
-                        Point newCenter = new Point(ControlPointGroup[4].Position.X + _delta.X,
-                            ControlPointGroup[4].Position.Y + _delta.Y);
-                        if (newCenter == ControlPointGroup[4].Position)
+                        Point newCenter = new Point(ControlPointGroup[CENTER_INDEX].Position.X + _delta.X,
+                            ControlPointGroup[CENTER_INDEX].Position.Y + _delta.Y);
+                        if (newCenter == ControlPointGroup[CENTER_INDEX].Position)
                             return;
                         _lastPosition = newCenter;
 
