@@ -203,7 +203,7 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         private static object CoerceRotationAngle(DependencyObject d, object baseValue)
         {
-            return Math.Round((double)ROICalculations.CoerceDegreesTo360((double)baseValue), 3);
+            return Math.Round(ROICalculations.CoerceDegreesTo360((double)baseValue), 3);
         }
 
         /// <summary>

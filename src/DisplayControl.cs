@@ -101,7 +101,7 @@ namespace NationalInstruments.VisionCommon
                 "ToolbarReference",
                 typeof(ToolbarControl),
                 typeof(DisplayControl),
-                new PropertyMetadata((PropertyChangedCallback)null));
+                new PropertyMetadata(null));
 
         /// <summary>
         /// Identifies the ImageInformationReference dependency property.
@@ -111,7 +111,7 @@ namespace NationalInstruments.VisionCommon
                 "ImageInformationReference",
                 typeof(ImageInformationControl),
                 typeof(DisplayControl),
-                new PropertyMetadata((PropertyChangedCallback)null));
+                new PropertyMetadata(null));
 
         /// <summary>
         /// Identifies the InfoPieces dependency Property
@@ -121,7 +121,7 @@ namespace NationalInstruments.VisionCommon
                 "InfoPieces",
                 typeof(ImageInformationControl.ImageInfoPieces),
                 typeof(DisplayControl),
-                new PropertyMetadata((PropertyChangedCallback)null));
+                new PropertyMetadata(null));
 
         /// <summary>
         /// Identifies the CursorPosition dependency property.
@@ -3280,7 +3280,7 @@ namespace NationalInstruments.VisionCommon
                 return;
             }
 
-            Point position = new Point((double)contour.points[0], (double)contour.points[1]);
+            Point position = new Point(contour.points[0], contour.points[1]);
 
             PointROI roi = new PointROI();
             this.SetAllROIBindings(roi);
@@ -3305,8 +3305,8 @@ namespace NationalInstruments.VisionCommon
                 return;
             }
 
-            Point startPoint = new Point((double)contour.points[0], (double)contour.points[1]);
-            Point endPoint = new Point((double)contour.points[2], (double)contour.points[3]);
+            Point startPoint = new Point(contour.points[0], contour.points[1]);
+            Point endPoint = new Point(contour.points[2], contour.points[3]);
 
             // Degenerate shapes whose two corners are equal are dropped.
             if (startPoint == endPoint)
@@ -3338,8 +3338,8 @@ namespace NationalInstruments.VisionCommon
                 return;
             }
 
-            Point topLeft = new Point((double)contour.points[0], (double)contour.points[1]);
-            Point bottomRight = new Point((double)contour.points[2], (double)contour.points[3]);
+            Point topLeft = new Point(contour.points[0], contour.points[1]);
+            Point bottomRight = new Point(contour.points[2], contour.points[3]);
 
             if (topLeft == bottomRight)
             {
@@ -3370,8 +3370,8 @@ namespace NationalInstruments.VisionCommon
                 return;
             }
 
-            Point topLeft = new Point((double)contour.points[0], (double)contour.points[1]);
-            Point bottomRight = new Point((double)contour.points[2], (double)contour.points[3]);
+            Point topLeft = new Point(contour.points[0], contour.points[1]);
+            Point bottomRight = new Point(contour.points[2], contour.points[3]);
 
             if (topLeft == bottomRight)
             {
@@ -3421,8 +3421,8 @@ namespace NationalInstruments.VisionCommon
             {
                 roi.Points.Add(
                     new Point(
-                        (double)contour.points[index],
-                        (double)contour.points[index + 1]));
+                        contour.points[index],
+                        contour.points[index + 1]));
             }
 
             // A closed polyline is loaded as a closed shape. An open polyline is left with the
@@ -3464,8 +3464,8 @@ namespace NationalInstruments.VisionCommon
             {
                 roi.Points.Add(
                     new Point(
-                        (double)contour.points[index],
-                        (double)contour.points[index + 1]));
+                        contour.points[index],
+                        contour.points[index + 1]));
             }
 
             if (contour.roiType == (uint)ROIType.ClosedFreehand)
@@ -3493,8 +3493,8 @@ namespace NationalInstruments.VisionCommon
                 return;
             }
 
-            Point center = new Point((double)contour.points[0], (double)contour.points[1]);
-            Point outerRadiusDragHandle = new Point((double)contour.points[2], (double)contour.points[3]);
+            Point center = new Point(contour.points[0], contour.points[1]);
+            Point outerRadiusDragHandle = new Point(contour.points[2], contour.points[3]);
 
             if (center == outerRadiusDragHandle)
             {
@@ -3503,7 +3503,7 @@ namespace NationalInstruments.VisionCommon
 
             AnnulusROI roi = new AnnulusROI();
             this.SetAllROIBindings(roi);
-            roi.Center = new Point((double)contour.points[0], (double)contour.points[1]);
+            roi.Center = new Point(contour.points[0], contour.points[1]);
             // Coordinates 2 and 3 are used as the inner and outer radius. Angles are stored in
             // thousandths, and the end angle comes before the start angle. For example, 90000
             // becomes 90.0.
@@ -3531,8 +3531,8 @@ namespace NationalInstruments.VisionCommon
                 return;
             }
 
-            Point topLeft = new Point((double)contour.points[0], (double)contour.points[1]);
-            Point bottomRight = new Point((double)contour.points[2], (double)contour.points[3]);
+            Point topLeft = new Point(contour.points[0], contour.points[1]);
+            Point bottomRight = new Point(contour.points[2], contour.points[3]);
 
             if (topLeft == bottomRight)
             {
