@@ -1336,15 +1336,12 @@ namespace NationalInstruments.VisionCommon
         /// </summary>
         public override Legacy.LastEventData GetLastDrawEventData()
         {
-            float x = OuterRadius;
-            float y = OuterRadius;
-
             return new Legacy.LastEventData()
             {
                 type = (int)Legacy.LastEventType.DrawEvent,
                 tool = (int)Legacy.LastEventTool.AnnulusROI,
                 coordinates = Legacy.RectToList(GetBoundingRectangle()),
-                otherParameters = new List<float>() { x, y }
+                otherParameters = new List<float>() { OuterRadius, OuterRadius }
             };
         }
 

@@ -630,9 +630,7 @@ namespace NationalInstruments.VisionCommon
                 throw new Exception("Cannot create a bitmap of 0 width or 0 height");
             }
 
-            BitmapPalette buPalette = null;
-
-            WriteableBitmap writeableBmap = new WriteableBitmap(width, height, 96, 96, pixelFormat, buPalette);
+            WriteableBitmap writeableBmap = new WriteableBitmap(width, height, 96, 96, pixelFormat, null);
 
             if (pixelFormat == PixelFormats.Gray8)
             {
@@ -670,8 +668,7 @@ namespace NationalInstruments.VisionCommon
                 throw new Exception("Cannot create a bitmap of 0 width or 0 height");
             }
 
-            BitmapPalette buPalette = null;
-            WriteableBitmap writeableBmap = new WriteableBitmap(width, height, 96, 96, pixelFormat, buPalette);
+            WriteableBitmap writeableBmap = new WriteableBitmap(width, height, 96, 96, pixelFormat, null);
 
 
 
@@ -707,8 +704,7 @@ namespace NationalInstruments.VisionCommon
                 // This is a diagonal ramp where the value is (column + row + count) mod 256. For
                 // example, with width 4, i = 5 is row 1, column 1, giving 2 when count is 0. The
                 // ramp wraps every 256 steps, and count shifts the whole pattern.
-                byte val = (byte)((i % imgWidth + row + count) % 256);
-                imgBuffer[i] = val;
+                imgBuffer[i] = (byte)((i % imgWidth + row + count) % 256);
 
             }
 

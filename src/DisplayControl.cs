@@ -2032,8 +2032,7 @@ namespace NationalInstruments.VisionCommon
                     double zoomY = this._scrollViewer.ViewportHeight / height;
                     // The smaller ratio keeps the whole selection visible. For example, a 800x600
                     // viewport with a 200x100 selection gives min(4, 6) = 4.
-                    double origZoomLevel = Math.Min(zoomX, zoomY);
-                    this.ZoomLevel = origZoomLevel;
+                    this.ZoomLevel = Math.Min(zoomX, zoomY);
                     // Scrolling after the zoom has been set centres the selection. The offset is
                     // the centre scaled by the new zoom minus half the viewport.
                     this._scrollViewer.ScrollToHorizontalOffset((center.X * this.ZoomLevel) - (this._scrollViewer.ViewportWidth / 2.0));
@@ -3503,7 +3502,7 @@ namespace NationalInstruments.VisionCommon
 
             AnnulusROI roi = new AnnulusROI();
             this.SetAllROIBindings(roi);
-            roi.Center = new Point(contour.points[0], contour.points[1]);
+            roi.Center = center;
             // Coordinates 2 and 3 are used as the inner and outer radius. Angles are stored in
             // thousandths, and the end angle comes before the start angle. For example, 90000
             // becomes 90.0.

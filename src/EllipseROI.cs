@@ -757,14 +757,12 @@ namespace NationalInstruments.VisionCommon
         public override Legacy.LastEventData GetLastDrawEventData()
         {
             // The radii follow the bounding coordinates, as two floats in X, Y order.
-            float rad_x = (float)RadiusX;
-            float rad_y = (float)RadiusY;
             return new Legacy.LastEventData()
             {
                 type = (int)Legacy.LastEventType.DrawEvent,
                 tool = (int)Legacy.LastEventTool.EllipseROI,
                 coordinates = Legacy.RectToList(GetBoundingRectangle()),
-                otherParameters = new List<float> { rad_x, rad_y },
+                otherParameters = new List<float> { RadiusX, RadiusY },
             };
         }
     }

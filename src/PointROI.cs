@@ -329,9 +329,8 @@ namespace NationalInstruments.VisionCommon
         {
             // The rectangle covers the single pixel at Position, so a point at (5, 7) gives a
             // rectangle from (5, 7) to (6, 7) by (6, 8).
-            Rect boundingRect = new Rect(new Point(this.Position.X, this.Position.Y),
+            return new Rect(new Point(this.Position.X, this.Position.Y),
                                                new Point(this.Position.X + 1, this.Position.Y + 1));// X +1 and Y +1 prevents a zero area Rect object.
-            return boundingRect;
         }
 
         /// <summary>

@@ -738,13 +738,12 @@ namespace NationalInstruments.VisionCommon
 
         public override Legacy.Contour GetLegacyContour()
         {
-            var retVal = new Legacy.Contour()
+            return new Legacy.Contour()
             {
                 contourType = 0,
                 roiType = (uint)Legacy.ROIType.Rectangle,
                 points = Legacy.RectToList(this.GetBoundingRectangle())
             };
-            return retVal;
         }
 
         public override Legacy.LastEventData GetLastDrawEventData()
@@ -754,15 +753,13 @@ namespace NationalInstruments.VisionCommon
             float width = (float)(this.BottomRight.X - this.TopLeft.X);
             float height = (float)(this.BottomRight.Y - this.TopLeft.Y);
 
-            var params_out = new List<float>() { width, height };
-            var retVal = new Legacy.LastEventData()
+            return new Legacy.LastEventData()
             {
                 type = (int)Legacy.LastEventType.DrawEvent,
                 tool = (int)Legacy.LastEventTool.RectangleROI,
                 coordinates = Legacy.RectToList(this.GetBoundingRectangle()),
-                otherParameters = params_out,
+                otherParameters = new List<float>() { width, height },
             };
-            return retVal;
         }
 
         private enum Side

@@ -49,19 +49,17 @@ namespace NationalInstruments.VisionCommon
             triPathSeg2.Segments.Add(new LineSegment(triSeg3, true));
 
             // Rotated tip necessary for  RotatedRectangle 90+ degree angles.
-            Point last = triSeg3;
-            Point triSeg4 = new Point(last.X - triangleSize, last.Y - triangleSize);
+            Point triSeg4 = new Point(triSeg3.X - triangleSize, triSeg3.Y - triangleSize);
 
             PathFigure triPathSeg3 = new PathFigure();
-            triPathSeg3.StartPoint = last;
+            triPathSeg3.StartPoint = triSeg3;
             triPathSeg3.Segments.Add(new LineSegment(triSeg4, true));
 
             // Rotated tip necessary for RotatedRectangle 90+ degree angles.
-            Point last1 = triSeg3;
-            Point triSeg5 = new Point(last1.X - triangleSize, last1.Y + triangleSize);
+            Point triSeg5 = new Point(triSeg3.X - triangleSize, triSeg3.Y + triangleSize);
 
             PathFigure triPathSeg4 = new PathFigure();
-            triPathSeg4.StartPoint = last1;
+            triPathSeg4.StartPoint = triSeg3;
             triPathSeg4.Segments.Add(new LineSegment(triSeg5, true));
 
             PathFigureCollection pfc = new PathFigureCollection();
