@@ -218,13 +218,13 @@ namespace NationalInstruments.VisionCommon
 
             // Update the points
             Point correctedCenter = new Point(roi.Center.X + 0.5, roi.Center.Y + 0.5);
+            Point startPoint = new Point(correctedCenter.X + newValue, correctedCenter.Y);
+            startPoint = ROICalculations.RotatePoint(startPoint, correctedCenter, roi.StartAngle);
             Point endPoint = new Point(correctedCenter.X + newValue, correctedCenter.Y);
-            endPoint = ROICalculations.RotatePoint(endPoint, correctedCenter, roi.StartAngle);
-            Point endPoint2 = new Point(correctedCenter.X + newValue, correctedCenter.Y);
-            endPoint2 = ROICalculations.RotatePoint(endPoint2, correctedCenter, roi.EndAngle);
+            endPoint = ROICalculations.RotatePoint(endPoint, correctedCenter, roi.EndAngle);
 
-            roi.ControlPointGroup[INNER_START_INDEX].Position = endPoint;
-            roi.ControlPointGroup[INNER_END_INDEX].Position = endPoint2;
+            roi.ControlPointGroup[INNER_START_INDEX].Position = startPoint;
+            roi.ControlPointGroup[INNER_END_INDEX].Position = endPoint;
             roi.ControlPointGroup[INTERIOR_MOVE_INDEX].Position = CalculateInteriorMovePosition(roi.StartAngle, roi.EndAngle, correctedCenter, newValue, roi.OuterRadius);
         }
 
@@ -1013,18 +1013,18 @@ namespace NationalInstruments.VisionCommon
             return Part.ArcConnectorEnd;
         }
 
-        private static Geometry CreateArcGeometry(Point startPoint, Point endPoint, double radius, bool isLargArc)
+        private static Geometry CreateArcGeometry(Point startPoint, Point endPoint, double radius, bool isLargeArc)
         {
-            PathFigure x = new PathFigure();
-            x.StartPoint = startPoint;
+            PathFigure figure = new PathFigure();
+            figure.StartPoint = startPoint;
             // The sweep is clockwise on screen, against the direction in which angles grow in
             // ROICalculations.RotatePoint, so the arc runs from the start angle down to the end.
-            x.Segments.Add(new ArcSegment(endPoint, new Size(radius, radius), 0, isLargArc, SweepDirection.Clockwise, true));
+            figure.Segments.Add(new ArcSegment(endPoint, new Size(radius, radius), 0, isLargeArc, SweepDirection.Clockwise, true));
 
-            PathFigureCollection y = new PathFigureCollection();
-            y.Add(x);
+            PathFigureCollection figures = new PathFigureCollection();
+            figures.Add(figure);
 
-            return new PathGeometry() { Figures = y };
+            return new PathGeometry() { Figures = figures };
         }
 
         protected override void OnRender(DrawingContext dc)

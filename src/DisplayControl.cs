@@ -2509,9 +2509,9 @@ namespace NationalInstruments.VisionCommon
         {
             if (dc._image != null)
             {
-                ScaleTransform scaleTransform1 = (ScaleTransform)dc._image.LayoutTransform;
-                scaleTransform1.ScaleX = zoomValue;
-                scaleTransform1.ScaleY = zoomValue;
+                ScaleTransform scaleTransform = (ScaleTransform)dc._image.LayoutTransform;
+                scaleTransform.ScaleX = zoomValue;
+                scaleTransform.ScaleY = zoomValue;
                 // At 2x zoom and above, nearest-neighbour scaling is used so that individual
                 // pixels stay crisp. Below 2x, smoothing is used.
                 if (zoomValue >= 2)
@@ -2526,16 +2526,16 @@ namespace NationalInstruments.VisionCommon
 
             if (dc._roiSurface != null)
             {
-                ScaleTransform scaleTransform1 = (ScaleTransform)dc._roiSurface.LayoutTransform;
-                scaleTransform1.ScaleX = zoomValue;
-                scaleTransform1.ScaleY = zoomValue;
+                ScaleTransform scaleTransform = (ScaleTransform)dc._roiSurface.LayoutTransform;
+                scaleTransform.ScaleX = zoomValue;
+                scaleTransform.ScaleY = zoomValue;
             }
 
             if (dc._zoomSelectionCanvas != null)
             {
-                ScaleTransform scaleTransform1 = (ScaleTransform)dc._zoomSelectionCanvas.LayoutTransform;
-                scaleTransform1.ScaleX = zoomValue;
-                scaleTransform1.ScaleY = zoomValue;
+                ScaleTransform scaleTransform = (ScaleTransform)dc._zoomSelectionCanvas.LayoutTransform;
+                scaleTransform.ScaleX = zoomValue;
+                scaleTransform.ScaleY = zoomValue;
             }
 
             if (dc._imageOverlay != null)
