@@ -242,7 +242,7 @@ namespace NationalInstruments.VisionCommon
             // rely on this.
             const int XDPI = 96;
             const int YDPI = 96;
-            BitmapPalette buPalette = null;
+            BitmapPalette bitmapPalette = null;
             // These defaults apply when the image type matches no case, giving an unpaletted Gray8
             // bitmap.
             PixelFormat pixelFormat = PixelFormats.Gray8;
@@ -322,15 +322,15 @@ namespace NationalInstruments.VisionCommon
                     {
                         case EnabledPalette.Standard8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.GetPalette(paletteType);
+                            bitmapPalette = PaletteHelper.GetPalette(paletteType);
                             break;
                         case EnabledPalette.Userdefined8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
+                            bitmapPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
                             break;
                         default:
                             pixelFormat = PixelFormats.Gray8;
-                            buPalette = null;
+                            bitmapPalette = null;
                             break;
                     }
                     break;
@@ -340,19 +340,19 @@ namespace NationalInstruments.VisionCommon
                     {
                         case EnabledPalette.Standard8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.GetPalette(paletteType);
+                            bitmapPalette = PaletteHelper.GetPalette(paletteType);
                             break;
                         case EnabledPalette.Userdefined8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
+                            bitmapPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
                             break;
                         case EnabledPalette.Standard16Bit:
                             pixelFormat = PixelFormats.Bgr32;
-                            buPalette = null;
+                            bitmapPalette = null;
                             break;
                         case EnabledPalette.Userdefined16Bit:
                             pixelFormat = PixelFormats.Bgr32;
-                            buPalette = null;
+                            bitmapPalette = null;
                             // The unmanaged buffer allocated here is released straight after
                             // WriteToBitmap in this method.
                             PassUserPalette16ToNative = PaletteHelper.ConvertUserPalette16ToNative(userPaletteLUT);
@@ -367,7 +367,7 @@ namespace NationalInstruments.VisionCommon
                             // then renders plain grayscale, and the next call compares against
                             // Gray rather than against the requested palette.
                             paletteType = PaletteType.Gray;
-                            buPalette = null;
+                            bitmapPalette = null;
                             break;
 
                     }
@@ -378,15 +378,15 @@ namespace NationalInstruments.VisionCommon
                     {
                         case EnabledPalette.Standard8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.GetPalette(paletteType);
+                            bitmapPalette = PaletteHelper.GetPalette(paletteType);
                             break;
                         case EnabledPalette.Userdefined8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
+                            bitmapPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
                             break;
                         default:
                             pixelFormat = System.Windows.Media.PixelFormats.Gray8;
-                            buPalette = null;
+                            bitmapPalette = null;
                             break;
                     }
                     break;
@@ -396,33 +396,33 @@ namespace NationalInstruments.VisionCommon
                     {
                         case EnabledPalette.Standard8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.GetPalette(paletteType);
+                            bitmapPalette = PaletteHelper.GetPalette(paletteType);
                             break;
                         case EnabledPalette.Userdefined8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
+                            bitmapPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
                             break;
                         default:
                             pixelFormat = PixelFormats.Gray8;
-                            buPalette = null;
+                            bitmapPalette = null;
                             break;
                     }
                     break;
                 /// Setting the PixelFormat and palettes for IMAGE_RGB32
                 case ImageType.IMAGE_RGB32:
                     pixelFormat = PixelFormats.Bgr32;
-                    buPalette = null;
+                    bitmapPalette = null;
                     break;
                 /// Setting the PixelFormat and palettes for IMAGE_HSL32
                 case ImageType.IMAGE_HSL32:
                     pixelFormat = PixelFormats.Bgr32;
-                    buPalette = null;
+                    bitmapPalette = null;
                     break;
                 /// Setting the PixelFormat and palettes for IMAGE_RGB_U64
                 case ImageType.IMAGE_RGB_U64:
                 {
                     pixelFormat = PixelFormats.Bgr32;
-                    buPalette = null;
+                    bitmapPalette = null;
                 }
                 break;
                 /// Setting the PixelFormat and palettes for IMAGE_U16
@@ -431,19 +431,19 @@ namespace NationalInstruments.VisionCommon
                     {
                         case EnabledPalette.Standard8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.GetPalette(paletteType);
+                            bitmapPalette = PaletteHelper.GetPalette(paletteType);
                             break;
                         case EnabledPalette.Userdefined8Bit:
                             pixelFormat = PixelFormats.Indexed8;
-                            buPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
+                            bitmapPalette = PaletteHelper.CreateUserPalette(userPaletteLUT);
                             break;
                         case EnabledPalette.Standard16Bit:
                             pixelFormat = PixelFormats.Bgr32;
-                            buPalette = null;
+                            bitmapPalette = null;
                             break;
                         case EnabledPalette.Userdefined16Bit:
                             pixelFormat = PixelFormats.Bgr32;
-                            buPalette = null;
+                            bitmapPalette = null;
                             // The unmanaged buffer allocated here is released straight after
                             // WriteToBitmap in this method.
                             PassUserPalette16ToNative = PaletteHelper.ConvertUserPalette16ToNative(userPaletteLUT);
@@ -455,7 +455,7 @@ namespace NationalInstruments.VisionCommon
                             // then renders plain grayscale, and the next call compares against
                             // Gray rather than against the requested palette.
                             paletteType = PaletteType.Gray;
-                            buPalette = null;
+                            bitmapPalette = null;
                             break;
                     }
                     break;
@@ -467,7 +467,7 @@ namespace NationalInstruments.VisionCommon
             // if writablebitmap is NULL ,just create the writablebitmap.This happens first time only when actual bitmap gets allocated
             if (writeableBmap == null)
             {
-                writeableBmap = new WriteableBitmap(imageInfo.imageWidth, imageInfo.imageHeight, XDPI, YDPI, pixelFormat, buPalette);
+                writeableBmap = new WriteableBitmap(imageInfo.imageWidth, imageInfo.imageHeight, XDPI, YDPI, pixelFormat, bitmapPalette);
             }
             // If its not the first time , there are 3 cases:
             // 1. ForceCreateNewBitmap is true where we should reallocate the new buffer
@@ -477,7 +477,7 @@ namespace NationalInstruments.VisionCommon
             else if (forceCreateNewBitmap || (writeableBmap.Width != imageInfo.imageWidth) || (writeableBmap.Height != imageInfo.imageHeight)
                 || (writeableBmap.Format != pixelFormat) || (paletteType != previousPaletteType))
             {
-                writeableBmap = new WriteableBitmap(imageInfo.imageWidth, imageInfo.imageHeight, XDPI, YDPI, pixelFormat, buPalette);
+                writeableBmap = new WriteableBitmap(imageInfo.imageWidth, imageInfo.imageHeight, XDPI, YDPI, pixelFormat, bitmapPalette);
             }
 
 
