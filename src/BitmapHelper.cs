@@ -755,38 +755,37 @@ namespace NationalInstruments.VisionCommon
             {
                 int row = i / imgWidth;
                 int col = i % imgWidth;
-                Boolean darkPixel = false;
+                Boolean brightPixel = false;
 
-                // A pixel is "dark" when its row and column have the same parity. Pixel (0,0) and
+                // A pixel is bright when its row and column have the same parity. Pixel (0,0) and
                 // pixel (1,1) get 255, while pixel (0,1) gets 230.
                 if (col % 2 == 0)
                 {
                     if (row % 2 == 0)
                     {
-                        darkPixel = true;
+                        brightPixel = true;
                     }
                     else
                     {
-                        darkPixel = false;
+                        brightPixel = false;
                     }
                 }
                 else
                 {
                     if (row % 2 == 0)
                     {
-                        darkPixel = false;
+                        brightPixel = false;
                     }
                     else
                     {
-                        darkPixel = true;
+                        brightPixel = true;
                     }
                 }
 
 
-                if (darkPixel)
+                if (brightPixel)
                 {
-                    // The "dark" squares hold 255, which is actually the brighter of the two
-                    // values, so the contrast with 230 is slight.
+                    // The bright squares hold 255, so the contrast with 230 is slight.
                     imgBuffer[i] = 255;
                 }
                 else
