@@ -960,7 +960,7 @@ namespace NationalInstruments.VisionCommon
             // The band is 7.5 screen pixels whatever the zoom. Example: at zoom 3 it spans 2.5
             // image units. It is half the hit-test pen width used in OnRender, the part of the
             // stroke on each side of an arc.
-            double hitTestThickness = 15.0 / 2.0 / ZoomLevel;
+            double hitTestThickness = HIT_TEST_BORDER_WIDTH / 2.0 / ZoomLevel;
 
             // Check the inner arc
             if (distance <= InnerRadius + hitTestThickness)
@@ -1086,7 +1086,7 @@ namespace NationalInstruments.VisionCommon
             {
                 case State.Creation:
                     {
-                        Pen creationRenderPen = new Pen(CreationBorder, 1.0 / ZoomLevel);
+                        Pen creationRenderPen = new Pen(CreationBorder, CREATION_BORDER_WIDTH / ZoomLevel);
 
                         if (isComplete)
                         {
@@ -1110,7 +1110,7 @@ namespace NationalInstruments.VisionCommon
 
                 case State.Normal:
                     {
-                        Pen normalRenderPen = new Pen(NormalBorder, 1.0 / ZoomLevel);
+                        Pen normalRenderPen = new Pen(NormalBorder, NORMAL_BORDER_WIDTH / ZoomLevel);
 
                         if (isComplete)
                         {
@@ -1134,7 +1134,7 @@ namespace NationalInstruments.VisionCommon
 
                 case State.Selected:
                     {
-                        Pen selectedRenderPen = new Pen(SelectedBorder, 1.0 / ZoomLevel);
+                        Pen selectedRenderPen = new Pen(SelectedBorder, SELECTED_BORDER_WIDTH / ZoomLevel);
 
                         if (isComplete)
                         {
@@ -1162,7 +1162,7 @@ namespace NationalInstruments.VisionCommon
             }
 
             // Draw the hit test thickness
-            var hitTestRenderPen = new Pen(HitTestBorder, 15.0 / ZoomLevel);
+            var hitTestRenderPen = new Pen(HitTestBorder, HIT_TEST_BORDER_WIDTH / ZoomLevel);
 
             if (isComplete)
             {

@@ -696,15 +696,15 @@ namespace NationalInstruments.VisionCommon
                 case State.Creation:
                     // Dividing by ZoomLevel keeps the outline about one screen pixel wide at any
                     // zoom. Example: at zoom 4 the pen is 0.25 units.
-                    Pen cpen = new Pen(CreationBorder, 1.0 / ZoomLevel);
+                    Pen cpen = new Pen(CreationBorder, CREATION_BORDER_WIDTH / ZoomLevel);
                     dc.DrawEllipse(null, cpen, ControlPointGroup[CENTER_INDEX].Position, RadiusX, RadiusY);
                     break;
                 case State.Normal:
-                    Pen npen = new Pen(NormalBorder, 1.0 / ZoomLevel);
+                    Pen npen = new Pen(NormalBorder, NORMAL_BORDER_WIDTH / ZoomLevel);
                     dc.DrawEllipse(null, npen, ControlPointGroup[CENTER_INDEX].Position, RadiusX, RadiusY);
                     break;
                 case State.Selected:
-                    Pen spen = new Pen(SelectedBorder, 1.0 / ZoomLevel);
+                    Pen spen = new Pen(SelectedBorder, SELECTED_BORDER_WIDTH / ZoomLevel);
                     dc.DrawEllipse(null, spen, ControlPointGroup[CENTER_INDEX].Position, RadiusX, RadiusY);
                     break;
                 default:
@@ -714,7 +714,7 @@ namespace NationalInstruments.VisionCommon
 
             // A wide stroke drawn after the visible outline gives the mouse a band of about 15
             // screen pixels to grab. What that band looks like depends on HitTestBorder.
-            Pen grab_for_hittest = new Pen(HitTestBorder, 15.0 / ZoomLevel);
+            Pen grab_for_hittest = new Pen(HitTestBorder, HIT_TEST_BORDER_WIDTH / ZoomLevel);
             dc.DrawEllipse(null, grab_for_hittest, ControlPointGroup[CENTER_INDEX].Position, RadiusX, RadiusY);
         }
 

@@ -337,19 +337,19 @@ namespace NationalInstruments.VisionCommon
                 return;
 
             // The outer pen is used as part of the "hit test" area
-            Pen outerPen = new Pen(HitTestBorder, (15 / ZoomLevel));
+            Pen outerPen = new Pen(HitTestBorder, (HIT_TEST_BORDER_WIDTH / ZoomLevel));
             // The inner pen is used to colorally distinguish this FreehandROI
             Pen innerPen;
             switch (CurrentState)
             {
                 case ROIElement.State.Creation:
-                    innerPen = new Pen(CreationBorder, (1 / ZoomLevel));
+                    innerPen = new Pen(CreationBorder, (CREATION_BORDER_WIDTH / ZoomLevel));
                     break;
                 case ROIElement.State.Normal:
-                    innerPen = new Pen(NormalBorder, (1 / ZoomLevel));
+                    innerPen = new Pen(NormalBorder, (NORMAL_BORDER_WIDTH / ZoomLevel));
                     break;
                 case ROIElement.State.Selected:
-                    innerPen = new Pen(SelectedBorder, (1 / ZoomLevel));
+                    innerPen = new Pen(SelectedBorder, (SELECTED_BORDER_WIDTH / ZoomLevel));
                     break;
                 default:
                     // Any state beyond these three makes rendering throw.

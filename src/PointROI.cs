@@ -295,21 +295,21 @@ namespace NationalInstruments.VisionCommon
             {
                 case ROIElement.State.Creation:
                     // draw horizontal and vertical lines
-                    Pen tempCreationPen = new Pen(this.CreationBorder, 1 / this.ZoomLevel);
+                    Pen tempCreationPen = new Pen(this.CreationBorder, CREATION_BORDER_WIDTH / this.ZoomLevel);
                     // During creation, each pair of arms is drawn as one full line across the
                     // center, with no gap.
                     dc.DrawLine(tempCreationPen, horizontalUpperStart, horizontalLowerEnd);
                     dc.DrawLine(tempCreationPen, verticalUpperStart, verticalLowerEnd); 
                     break;
                 case ROIElement.State.Normal:
-                    Pen tempNormalPen = new Pen(this.NormalBorder, 1 / this.ZoomLevel);
+                    Pen tempNormalPen = new Pen(this.NormalBorder, NORMAL_BORDER_WIDTH / this.ZoomLevel);
                     dc.DrawLine(tempNormalPen, verticalUpperStart, verticalUpperEnd);
                     dc.DrawLine(tempNormalPen, verticalLowerStart, verticalLowerEnd);
                     dc.DrawLine(tempNormalPen, horizontalUpperStart, horizontalUpperEnd);
                     dc.DrawLine(tempNormalPen, horizontalLowerStart, horizontalLowerEnd);
                     break;
                 case ROIElement.State.Selected:
-                    Pen tempSelectPen = new Pen(this.SelectedBorder, 1 / this.ZoomLevel);
+                    Pen tempSelectPen = new Pen(this.SelectedBorder, SELECTED_BORDER_WIDTH / this.ZoomLevel);
                     dc.DrawLine(tempSelectPen, verticalUpperStart, verticalUpperEnd);
                     dc.DrawLine(tempSelectPen, verticalLowerStart, verticalLowerEnd);
                     dc.DrawLine(tempSelectPen, horizontalUpperStart, horizontalUpperEnd);

@@ -719,18 +719,18 @@ namespace NationalInstruments.VisionCommon
 
             // A wide pen drawn with the hit-test brush makes the thin line easy to click. Both
             // widths are divided by the zoom, so they stay constant on screen.
-            Pen hitTestPen = new Pen(HitTestBorder, 15.0 / ZoomLevel);
+            Pen hitTestPen = new Pen(HitTestBorder, HIT_TEST_BORDER_WIDTH / ZoomLevel);
             Pen drawPen;
             switch (CurrentState)
             {
                 case State.Creation:
-                    drawPen = new Pen(CreationBorder, 1.0 / ZoomLevel);
+                    drawPen = new Pen(CreationBorder, CREATION_BORDER_WIDTH / ZoomLevel);
                     break;
                 case State.Normal:
-                    drawPen = new Pen(NormalBorder, 1.0 / ZoomLevel);
+                    drawPen = new Pen(NormalBorder, NORMAL_BORDER_WIDTH / ZoomLevel);
                     break;
                 case State.Selected:
-                    drawPen = new Pen(SelectedBorder, 1.0 / ZoomLevel);
+                    drawPen = new Pen(SelectedBorder, SELECTED_BORDER_WIDTH / ZoomLevel);
                     break;
                 default:
                     throw new Exception("Unknown state for PolylineROI: " + CurrentState);

@@ -690,21 +690,21 @@ namespace NationalInstruments.VisionCommon
                 case State.Creation:
                     // Dividing by ZoomLevel keeps the border one screen pixel wide at any zoom.
                     // For example, at zoom 4 the pen is 0.25 image units wide.
-                    var creationPen = new Pen(CreationBorder, (1/ZoomLevel));
+                    var creationPen = new Pen(CreationBorder, (CREATION_BORDER_WIDTH / ZoomLevel));
                     dc.DrawLine(creationPen, topLeft, topRight);
                     dc.DrawLine(creationPen, topRight, bottomRight);
                     dc.DrawLine(creationPen, bottomRight, bottomLeft);
                     dc.DrawLine(creationPen, bottomLeft, topLeft);
                     break;
                 case State.Normal:
-                    var normalPen = new Pen(NormalBorder, 1/ZoomLevel);
+                    var normalPen = new Pen(NormalBorder, NORMAL_BORDER_WIDTH / ZoomLevel);
                     dc.DrawLine(normalPen, topLeft, topRight);
                     dc.DrawLine(normalPen, topRight, bottomRight);
                     dc.DrawLine(normalPen, bottomRight, bottomLeft);
                     dc.DrawLine(normalPen, bottomLeft, topLeft);
                     break;
                 case State.Selected:
-                    var selectedPen = new Pen(SelectedBorder, 1/ZoomLevel);
+                    var selectedPen = new Pen(SelectedBorder, SELECTED_BORDER_WIDTH / ZoomLevel);
                     dc.DrawLine(selectedPen, topLeft, topRight);
                     dc.DrawLine(selectedPen, topRight, bottomRight);
                     dc.DrawLine(selectedPen, bottomRight, bottomLeft);
@@ -720,7 +720,7 @@ namespace NationalInstruments.VisionCommon
             // A wide band, 15 screen pixels at any zoom, drawn along each edge so the element
             // receives mouse input near its border. This is where edge-drag presses with
             // OriginalSource equal to this come from.
-            var hitTestPen = new Pen(HitTestBorder, 15 / ZoomLevel);
+            var hitTestPen = new Pen(HitTestBorder, HIT_TEST_BORDER_WIDTH / ZoomLevel);
             dc.DrawLine(hitTestPen, topLeft, topRight);
             dc.DrawLine(hitTestPen, topRight, bottomRight);
             dc.DrawLine(hitTestPen, bottomRight, bottomLeft);

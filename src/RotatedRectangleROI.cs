@@ -1293,21 +1293,21 @@ namespace NationalInstruments.VisionCommon
 			switch (CurrentState)
 			{
 				case State.Creation:
-					Pen creationPen = new Pen(CreationBorder, 1.0 / ZoomLevel);
+					Pen creationPen = new Pen(CreationBorder, CREATION_BORDER_WIDTH / ZoomLevel);
 					dc.DrawLine(creationPen, topLeft, topRight);
 					dc.DrawLine(creationPen, topRight, bottomRight);
 					dc.DrawLine(creationPen, bottomRight, bottomLeft);
 					dc.DrawLine(creationPen, bottomLeft, topLeft);
                     break;
 				case State.Normal:
-					Pen normalPen = new Pen(NormalBorder, 1.0 / ZoomLevel);
+					Pen normalPen = new Pen(NormalBorder, NORMAL_BORDER_WIDTH / ZoomLevel);
 					dc.DrawLine(normalPen, topLeft, topRight);
 					dc.DrawLine(normalPen, topRight, bottomRight);
 					dc.DrawLine(normalPen, bottomRight, bottomLeft);
 					dc.DrawLine(normalPen, bottomLeft, topLeft);
 					break;
 				case State.Selected:
-					Pen selectedPen = new Pen(SelectedBorder, 1.0 / ZoomLevel);
+					Pen selectedPen = new Pen(SelectedBorder, SELECTED_BORDER_WIDTH / ZoomLevel);
 					dc.DrawLine(selectedPen, topLeft, topRight);
 					dc.DrawLine(selectedPen, topRight, bottomRight);
 					dc.DrawLine(selectedPen, bottomRight, bottomLeft);
